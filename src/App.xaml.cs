@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
+using Localization = SydaRo.Utils.Localization;
 using IXVEVO.SupportFramework.Common.Utilities;
 using Microsoft.Win32;
 using SydaRo.Views;
@@ -46,7 +47,7 @@ namespace SydaRo
 
             if (CurrentWindow == null)
             {
-                Common.SetRegKeyPaths();
+                Common.SetRegKeyPaths(false);
 
                 if (DebugLog.IsDebug)
                 {
@@ -89,7 +90,7 @@ namespace SydaRo
 
             // Without the registry key paths nothing can be read or scheduled, so the process ends
             // at once. MetricsObj is still null here, and PostMetrics tolerates that on exit.
-            if (!Common.SetRegKeyPaths())
+            if (!Common.SetRegKeyPaths(false))
             {
                 Shutdown();
                 return;
@@ -3115,7 +3116,7 @@ namespace SydaRo
                 }
             }
             else
-            if (CurrentProduct.Warranty.ESReplyState == WarrantyInfo.ESErrorType.NoError)
+            if (CurrentProduct.Warranty.ESReplyState == WarrantyInfo.ESErrorType.Success)
             {
                 CurrentProduct.RecheckCount = 0;
             }

@@ -1,4 +1,4 @@
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using SydaRo.Utils;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;

@@ -1,4 +1,4 @@
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 namespace SydaRo.Models
 {
     /// <summary>

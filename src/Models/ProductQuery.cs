@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.Serialization.Json;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using System.Xml;
 using System.Net;
 using System.IO;
 using System.Drawing;
-using HP.SupportFramework.ServiceManager.Utilities;
+using IXVEVO.SupportFramework.ServiceManager.Utilities;
 using SydaRo.Utils;
 
 namespace SydaRo.Models

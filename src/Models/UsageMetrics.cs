@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 
 namespace SydaRo.Models
 {

@@ -13,7 +13,7 @@ using SydaRo.Models;
 using SydaRo.ViewModel;
 using SydaRo.Views;
 
-using static SydaRo.Common;
+using static SydaRo.Utils.Common;
 using SydaRo.Resources.UserControls;
 
 

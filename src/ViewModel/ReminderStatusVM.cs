@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SydaRo.Utils;
 using System.Linq;
 using System.Windows;
+using Localization = SydaRo.Utils.Localization;
 
 namespace SydaRo.ViewModel
 {
