@@ -232,6 +232,13 @@ namespace SydaRo
                                 {
                                     exitOut = true;
                                 }
+                                else if (WinForms.SystemInformation.TerminalServerSession && !Common.AllowRDPForScan)
+                                {
+                                    // In a remote desktop session the scan is postponed by an
+                                    // hour, unless AllowRDPForScan is set.
+                                    SetupRDCSessionTask();
+                                    exitOut = true;
+                                }
                             }
                             else
                             {
