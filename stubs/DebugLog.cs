@@ -19,8 +19,6 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 
         public static bool IsDebug { get; private set; }
 
-        public static string LogFilePath { get { return logFile; } }
-
         /// <summary>
         /// Selects the log file of appName; clearLogs empties it when it exists.
         /// </summary>
