@@ -2773,8 +2773,10 @@ namespace SydaRo
 
         /// <summary>
         /// Returns whether the caller should show the window. A closed WPF window cannot be shown
-        /// again, so an unloaded window is recreated. An error view on a closed window returns
-        /// false, except in the sample UI.
+        /// again, so an unloaded window is recreated. A replaced window that was never shown is
+        /// still in Application.Windows and would keep the process alive, so it is closed after
+        /// its successor exists. An error view on a closed window returns false, except in the
+        /// sample UI.
         /// </summary>
         public bool UpdateStatusWindow(bool followingOptin)
         {
@@ -2792,7 +2794,12 @@ namespace SydaRo
                 }
                 else
                 {
+                    ReminderStatus replacedWindow = StatusWindow;
                     StatusWindow = new ReminderStatus();
+                    if (Windows.OfType<Window>().Contains(replacedWindow))
+                    {
+                        replacedWindow.Close();
+                    }
                     showStatusNow = true;
                 }
             }
