@@ -25,16 +25,5 @@ namespace IXVEVO.SupportFramework.Common.Security
                 && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
                 && !string.IsNullOrEmpty(uri.Host);
         }
-
-        /// <summary>
-        /// True for arguments without control characters or shell operators, whose double
-        /// quotes are balanced.
-        /// </summary>
-        public static bool IsValidCommandLineArgs(string args)
-        {
-            return args != null
-                && !args.Any(c => char.IsControl(c) || "&|<>^".IndexOf(c) >= 0)
-                && args.Count(c => c == '"') % 2 == 0;
-        }
     }
 }

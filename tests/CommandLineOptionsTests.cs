@@ -41,12 +41,11 @@ namespace SydaRo.Tests
         }
 
         [Fact]
-        public void AllArgsQuotesArgumentsWithSpacesAndUnknownArgumentsAreIgnored()
+        public void UnknownArgumentsAreIgnored()
         {
             CommandLineOptions.ParseCommandLine(new[] { "/unknown", "/ForDevice:A B" });
 
             Assert.Equal(Mode.OnScheduleForDevice, CommandLineOptions.ExecutionMode);
-            Assert.Equal("/unknown \"/ForDevice:A B\"", CommandLineOptions.AllArgs);
         }
     }
 }

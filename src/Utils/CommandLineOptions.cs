@@ -1,6 +1,5 @@
 using IXVEVO.SupportFramework.Common.Utilities;
 using System;
-using System.Linq;
 
 namespace SydaRo.Utils
 {
@@ -39,12 +38,6 @@ namespace SydaRo.Utils
         public static string DeviceSerial { get; private set; }
 
         /// <summary>
-        /// The original arguments joined by spaces, each one that contains a space in quotes, so
-        /// that the app can be started again with the same command line.
-        /// </summary>
-        public static string AllArgs { get; private set; }
-
-        /// <summary>
         /// True for the runs the host starts for its own use: the PC's product ID, the warranty
         /// data and the device scan.
         /// </summary>
@@ -59,14 +52,13 @@ namespace SydaRo.Utils
         }
 
         /// <summary>
-        /// Sets ExecutionMode, DeviceSerial and AllArgs from the arguments. When several switches
+        /// Sets ExecutionMode and DeviceSerial from the arguments. When several switches
         /// are given, the last one wins.
         /// </summary>
         public static void ParseCommandLine(string[] args)
         {
             ExecutionMode = ExecutionModeType.OnScheduleForPC;
             DeviceSerial = null;
-            AllArgs = string.Join(" ", args.Select(arg => arg.Contains(" ") ? "\"" + arg + "\"" : arg));
 
             foreach (string arg in args)
             {
