@@ -44,13 +44,16 @@ namespace SydaRo.Tests
                 ConfigParser.CountryCode = country;
                 Assert.True(IsValidCountryForOffers(parser), country);
             }
-            // Codes that only exist across a separator in the lists must not match either.
-            foreach (string country in new[] { "NZ", "RU", "SC", "AA" })
+            // Codes that only exist across a separator in the lists, and parts of a listed code,
+            // must not match either.
+            foreach (string country in new[] { "NZ", "RU", "SC", "AA", "U", "" })
             {
                 ConfigParser.CountryCode = country;
                 Assert.False(IsValidCountryForOffers(parser), country);
             }
             Assert.Contains("DE", parser.AllValidCountry);
+            // The list is read once per process and every later parser sees it too.
+            Assert.Contains("DE", new ConfigParser().AllValidCountry);
         }
 
         [Fact]

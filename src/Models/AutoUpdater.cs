@@ -977,10 +977,12 @@ namespace SydaRo.Models
                             }
                             else
                             {
-
+                                // One failed cab stops the update, so no partial set is copied.
+                                extractSuccess = false;
                                 UpdateStatus = UpdateStatusType.ExtractFailed;
                                 if (DebugLog.IsDebug)
                                     DebugLog.LogDebugMessage("FinalizeUpdate: Extract returned false", DebugLog.IndentType.None);
+                                break;
                             }
                         }
                     }
@@ -1009,7 +1011,8 @@ namespace SydaRo.Models
                     // Update status type should have already been indicated by one of the earlier failures
                     if (ErrorText == string.Empty)
                         ErrorText = "no cab file present to update";
-                    UpdateStatus = UpdateStatusType.UpdateTimedout;
+                    if ((int)m_UpdateStatus >= 0)
+                        UpdateStatus = UpdateStatusType.UpdateTimedout;
                 }
             }
             catch (Exception ex)
@@ -1041,12 +1044,15 @@ namespace SydaRo.Models
                         return false;
 
                     // The result is whether the tool exits within 5 * 60 * 1000 = 300,000 ms,
-                    // which is five minutes.
-                    return (Process.Start(
+                    // which is five minutes, with exit code 0.
+                    using (Process unzip = Process.Start(
                         new ProcessStartInfo(Common.UnzipPath)
                         {
                             WindowStyle = ProcessWindowStyle.Hidden, Arguments = arg
-                        }).WaitForExit(5 * 60 * 1000));
+                        }))
+                    {
+                        return (unzip.WaitForExit(5 * 60 * 1000) && unzip.ExitCode == 0);
+                    }
                 }
             }
             catch (Exception ex)

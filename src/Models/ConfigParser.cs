@@ -1,5 +1,6 @@
 #region using
 using System;
+using System.IO;
 using System.Reflection;
 using System.Xml;
 using IXVEVO.SupportFramework.Common.Utilities;
@@ -58,10 +59,13 @@ namespace SydaRo.Models
             }
         }
 
+        static string allValidCountry = "";
+
         /// <summary>
-        /// The list of valid countries we need to cache in memory
+        /// The list of valid countries we need to cache in memory, shared like the document it is
+        /// read from
         /// </summary>
-        internal string AllValidCountry { get; set; } = "";
+        internal string AllValidCountry { get => allValidCountry; set => allValidCountry = value; }
 
         /// <summary>
         /// Constructor
@@ -146,7 +150,10 @@ namespace SydaRo.Models
             {
                 xmlDoc = new XmlDocument();
                 Assembly asm = Assembly.GetExecutingAssembly();
-                xmlDoc.Load(asm.GetManifestResourceStream("SydaRo.Resources.ProductConfig.xml"));
+                using (Stream configStream = asm.GetManifestResourceStream("SydaRo.Resources.ProductConfig.xml"))
+                {
+                    xmlDoc.Load(configStream);
+                }
 
                 XmlNodeList nodeList = xmlDoc.DocumentElement.SelectNodes("Item");
                 if (nodeList == null)
@@ -244,8 +251,9 @@ namespace SydaRo.Models
             switch (checkType)
             {
                 case "List":
+                    // The value is a comma-separated list, and the source must be one of its entries.
                     if ("In" == checkOperator)
-                        return checkValue.Contains(source);
+                        return Array.IndexOf(checkValue.Split(','), source) >= 0;
                     else
                         return false;
                 default:

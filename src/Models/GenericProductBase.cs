@@ -222,6 +222,12 @@ namespace SydaRo.Models
                         }
 
                         string wsd = (string)warrantyKey.GetValue("WSD", string.Empty);
+                        // The per-serial subkey was opened here; the shared key stays open.
+                        if (!IsPCProduct)
+                        {
+                            warrantyKey.Close();
+                        }
+
                         if (WarrantyInfo.IsValidWSDStr(wsd))
                         {
                             if (DebugLog.IsDebug)
@@ -771,6 +777,7 @@ namespace SydaRo.Models
                 if (value.Year == 1)
                 {
                     ProductRegistryKey.DeleteValue("MFGDate", false);
+                    return;
                 }
 
                 ProductRegistryKey.SetValue("MFGDate", value.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
@@ -1227,6 +1234,7 @@ namespace SydaRo.Models
                 if (!m_Video)
                 {
                     ProductRegistryKey.DeleteValue("Video", false);
+                    return;
                 }
 
                 ProductRegistryKey.SetValue("Video", value);
@@ -1612,6 +1620,7 @@ namespace SydaRo.Models
             {
                 if (value == 0 || value == m_HPSAPostponeCount + 1)
                 {
+                    m_HPSAPostponeCount = value;
                     ProductRegistryKey.SetValue("HPSAPostponeCount", value);
                 }
             }
@@ -2155,9 +2164,10 @@ namespace SydaRo.Models
                     m_CarepackPostponeDate = GetDateValueFromRegistry("CarepackPostponeDate");
                     m_CarepackEnabled = Convert.ToBoolean(ProductRegistryKey.GetValue("CarepackEnabled", "True"));
                     m_CarepackCategoryIndex = Convert.ToInt32(ProductRegistryKey.GetValue("CarepackCategoryIndex", "0"));
-                    // DiscountTags is stored as encrypted binary by its setter, so the raw value
-                    // is cast to byte[] here.
-                    m_DiscountTags = EncryptUtil.DecryptString((byte[])(ProductRegistryKey.GetValue("DiscountTags", null)));
+                    // DiscountTags is stored as encrypted binary by its setter, or as plain text
+                    // when encryption failed.
+                    object discountTags = ProductRegistryKey.GetValue("DiscountTags", null);
+                    m_DiscountTags = discountTags as string ?? EncryptUtil.DecryptString(discountTags as byte[]);
                     m_DiscountExpiryDate = GetDateValueFromRegistry("DiscountExpiryDate");
                     m_Throttle = Convert.ToInt32(ProductRegistryKey.GetValue("Throttle", "0"));
                     m_ThrottlePeriod = Convert.ToInt32(ProductRegistryKey.GetValue("ThrottlePeriod", "0"));
@@ -2738,6 +2748,7 @@ namespace SydaRo.Models
                         }
 
                         productImage.Save(imageFile, ImageFormat.Png);
+                        productImage.Dispose();
                         image = Common.GetBitMapImageFrom(imageFile, backColor);
                         ProductImageFile = imageFile;
                     }
@@ -2837,8 +2848,6 @@ namespace SydaRo.Models
             m_ProductImageFile = string.Empty;
 
             CurrentScheduledTask = string.Empty;
-
-            m_warrantyInfo = null;
 
             ResetWSD();
             RemoveTasks();

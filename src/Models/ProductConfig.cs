@@ -61,8 +61,8 @@ namespace SydaRo.Models
         {
             if (!string.IsNullOrEmpty(countryCode))
             {
-                // Substring containment in the raw list, so a partial code can match too.
-                return configParser.AllValidCountry.Contains(countryCode);//used for myRegion
+                // Must be one of the comma-separated codes of the list.
+                return Array.IndexOf(configParser.AllValidCountry.Split(','), countryCode) >= 0;//used for myRegion
             }
             else
             {

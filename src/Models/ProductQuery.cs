@@ -370,8 +370,14 @@ namespace SydaRo.Models
             try
             {
                 // A null response throws NullReferenceException here, which is caught and results
-                // in null.
-                img = Image.FromStream(GetWebResponse(url).GetResponseStream());
+                // in null. The image needs its stream for its whole life, so the body is copied to
+                // memory and the response is closed.
+                using (HttpWebResponse response = GetWebResponse(url))
+                {
+                    MemoryStream imageStream = new MemoryStream();
+                    response.GetResponseStream().CopyTo(imageStream);
+                    img = Image.FromStream(imageStream);
+                }
             }
             catch (Exception e)
             {

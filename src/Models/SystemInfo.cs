@@ -55,7 +55,7 @@ namespace SydaRo.Models
 
         /// <summary>
         /// Expects a string like "en-US": language is the first two characters, country is
-        /// everything from index 3. Shorter strings throw.
+        /// everything from index 3. A shorter string, as when no location is set, leaves them empty.
         /// </summary>
         public static void UpdateLangCountry()
         {
@@ -88,14 +88,14 @@ namespace SydaRo.Models
 
             if (s2 == "")
             {
-                m_LanguageCode = s.Substring(0, 2);
+                m_LanguageCode = s.Length >= 2 ? s.Substring(0, 2) : string.Empty;
             }
             else
             {
                 m_LanguageCode = s2;
             }
 
-            m_CountryCode = s.Substring(3).ToUpperInvariant();
+            m_CountryCode = s.Length >= 3 ? s.Substring(3).ToUpperInvariant() : string.Empty;
             // Pushing the country here clears ProductConfig's caches whenever it changes.
             ConfigParser.CountryCode = m_CountryCode;
             Region = LangCountry.GetRegion(m_CountryCode);
@@ -133,7 +133,11 @@ namespace SydaRo.Models
             {
                 try
                 {
-                    product_line = (string)(Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPActiveSupport).GetValue("ProductLine", ""));
+                    // A missing key leaves the value empty, so the WMI query below is used.
+                    using (RegistryKey activeSupportKey = Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPActiveSupport))
+                    {
+                        product_line = (string)activeSupportKey?.GetValue("ProductLine", "");
+                    }
 
                     // Anchored only at the start, so any value with at least 11 word characters at
                     // its beginning passes.

@@ -34,6 +34,7 @@ namespace SydaRo.Models
         private int bPropertyCount = -1; //_Property index of "Tracking" type metric 
         private int dPropertyCount = -1; //_Property index of "Diagnostics" type metric 
         private int ePropertyCount = -1; //_Property index of "Error" type metric    
+        private int pPropertyCount = -1; //_Property index of a full error code
 
         /// <summary>
         /// Set only if getCIP returned 1 at construction; SendData asks getCIP again instead of
@@ -203,14 +204,13 @@ namespace SydaRo.Models
                 string shortHand = errorCode; //Not expecting this variable to be 12 chars
 
                 // A 15-character code is sent as its first 11 characters under 'e', and the full
-                // code goes under 'p' at index 0, so a later long code overwrites or duplicates
-                // that slot.
+                // code goes under 'p' at the next free 'p' index.
                 if (errorCode.Length > 11)
                 {
                     shortHand = errorCode.Substring(0, 11);
                     // The 'p' property is added before the 'e' property, so it is already in the
                     // report when the truncated entry is added.
-                    addProperty("p", 0, errorCode);
+                    addProperty("p", Math.Max(Interlocked.Increment(ref pPropertyCount), pPropertyCount - 1), errorCode);
                 }
 
                 // Null errorCode throws on .Length above and is caught below, so no metric is

@@ -339,7 +339,7 @@ namespace SydaRo.Models
                     //If AndroidProduct, Product.HardwareFamilyCode = 0
                     return true;
                 else
-                    return (IsConsumerPrinter(AssociatedProduct.ProductLineCode) && (SystemInfo.CountryCode != "GB" || SystemInfo.CountryCode != "FI")) ||
+                    return (IsConsumerPrinter(AssociatedProduct.ProductLineCode) && (SystemInfo.CountryCode != "GB" && SystemInfo.CountryCode != "FI")) ||
                         IsCommercialPrinter_IWPW(AssociatedProduct.ProductLineCode);
             }
             else if (ProductConfig.IsAPJCountryForR6()) //For APJ (taking AU as example)HHW, there is no product lineCode yet consumer devices contains "AU" for offers, from , getting consumer offers
@@ -817,15 +817,17 @@ namespace SydaRo.Models
         /// </summary>
         public bool RunESQuery(string otherProductsSKUList = "")
         {
-            // ESRunning stays true while the helper tool runs. Every path that returns resets it
-            // except the early return for a missing or unsigned file.
+            // ESRunning stays true while the helper tool runs. Every path that returns resets it.
             ESRunning = true;
             DebugLog.LogDebugMessage("About to run HPWSD", DebugLog.IndentType.None);
             try
             {
                 // The helper tool runs only if the file exists and passes the signature check.
                 if (!File.Exists(Common.HPWSDPath) || !WinTrust.VerifyHPSignature(Common.HPWSDPath))
+                {
+                    ESRunning = false;
                     return false;
+                }
 
                 ProcessStartInfo startInfo = new ProcessStartInfo(Common.HPWSDPath);
                 startInfo.Arguments = string.Empty;
@@ -882,7 +884,7 @@ namespace SydaRo.Models
                     SetDateTime.UpdateSystemTime(DateTime.Parse(savedTimeForSimulation));
                 }
                 // The tool is run with opt-in forced on, and the user's setting is restored after
-                // it exits.
+                // it exits or fails to run.
                 bool optInSetting = Common.OptedIn;
                 if (optInSetting == false)
                 {
@@ -891,27 +893,34 @@ namespace SydaRo.Models
                 }
 
                 DebugLog.LogDebugMessage("Running " + startInfo.FileName + " " + startInfo.Arguments + " ...", DebugLog.IndentType.None);
-                Process proc = Process.Start(startInfo);
-                // The wait polls every 100 ms and pumps window messages so the UI keeps
-                // responding. There is no timeout, so a tool that never exits blocks here.
-                while (!proc.HasExited)
+                try
                 {
-                    System.Threading.Thread.Sleep(100);
-                    System.Windows.Forms.Application.DoEvents();
+                    using (Process proc = Process.Start(startInfo))
+                    {
+                        // The wait polls every 100 ms and pumps window messages so the UI keeps
+                        // responding. There is no timeout, so a tool that never exits blocks here.
+                        while (!proc.HasExited)
+                        {
+                            System.Threading.Thread.Sleep(100);
+                            System.Windows.Forms.Application.DoEvents();
+                        }
+                    }
                 }
-
-                if (optInSetting == false) //restore optin setting
+                finally
                 {
-                    DebugLog.LogDebugMessage("Resetting Optin after running HPWSD to " + optInSetting.ToString(), DebugLog.IndentType.None);
-                    Common.OptedIn = optInSetting;
-                }
-                if (savedTimeForSimulation != string.Empty)
-                {
-                    SetDateTime.UpdateSystemTime(savedSystemTime.Add(seqStopWatch.Elapsed));
-                    SetDateTime.UpdateSystemTime(savedSystemTime.Add(seqStopWatch.Elapsed));
-                    // Waits 3 seconds after the clock is restored, then releases the time lock.
-                    Common.yieldedDelay(3000);
-                    Common.TimeLockForHPWSD = false;
+                    if (optInSetting == false) //restore optin setting
+                    {
+                        DebugLog.LogDebugMessage("Resetting Optin after running HPWSD to " + optInSetting.ToString(), DebugLog.IndentType.None);
+                        Common.OptedIn = optInSetting;
+                    }
+                    if (savedTimeForSimulation != string.Empty)
+                    {
+                        SetDateTime.UpdateSystemTime(savedSystemTime.Add(seqStopWatch.Elapsed));
+                        SetDateTime.UpdateSystemTime(savedSystemTime.Add(seqStopWatch.Elapsed));
+                        // Waits 3 seconds after the clock is restored, then releases the time lock.
+                        Common.yieldedDelay(3000);
+                        Common.TimeLockForHPWSD = false;
+                    }
                 }
             }
             catch (Exception ex)
@@ -1018,6 +1027,10 @@ namespace SydaRo.Models
                     // "USCA" gives "US".
                     if (ShipToCountryCode.Length > 2)
                         ShipToCountryCode = ShipToCountryCode.Substring(0, 2);
+
+                    // The per-serial subkey was opened here; the shared key stays open.
+                    if (!AssociatedProduct.IsPCProduct)
+                        regKey.Close();
                 }
             }
             catch (System.Exception ex)
