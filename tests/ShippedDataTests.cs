@@ -15,8 +15,6 @@ namespace SydaRo.Tests
         [Fact]
         public void RegionCheckAcceptsOnlyProductsLocalizedForTheCountrysRegion()
         {
-            // GetProductRegionCodesForCountry keeps its first answer for the process, so this is
-            // the only test that asks it.
             LangCountry.RegionInfo us = LangCountry.GetProductRegionCodesForCountry("US");
 
             Assert.Equal("NA", us.CountryRegion);
@@ -24,6 +22,11 @@ namespace SydaRo.Tests
             Assert.True(ComputerProduct.IsRegionCodeInList(ComputerProduct.GetRegionCode("4XY12UA#abl"), us.ProductRegionCodes));
             Assert.False(ComputerProduct.IsRegionCodeInList(ComputerProduct.GetRegionCode("4XY12EA#ABU"), us.ProductRegionCodes));
             Assert.False(ComputerProduct.IsRegionCodeInList(ComputerProduct.GetRegionCode("4XY12UA"), us.ProductRegionCodes));
+
+            // A second country gets its own answer, not the first one's.
+            LangCountry.RegionInfo de = LangCountry.GetProductRegionCodesForCountry("DE");
+            Assert.Equal("EMEA", de.CountryRegion);
+            Assert.True(ComputerProduct.IsRegionCodeInList(ComputerProduct.GetRegionCode("4XY12EA#ABD"), de.ProductRegionCodes));
         }
 
         [Fact]

@@ -210,9 +210,10 @@ namespace SydaRo.Utils
 
                 byte[] responseData = System.Text.Encoding.UTF8.GetBytes(requestData);
                 request.ContentLength = responseData.Length;
-                var writerSrm = request.GetRequestStream();
-                writerSrm.Write(responseData, 0, responseData.Length);
-                writerSrm.Close();
+                using (var writerSrm = request.GetRequestStream())
+                {
+                    writerSrm.Write(responseData, 0, responseData.Length);
+                }
 
                 response = request.GetResponse() as HttpWebResponse;
                 if (DebugLog.IsDebug)

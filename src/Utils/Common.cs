@@ -800,6 +800,7 @@ namespace SydaRo.Utils {
                 }
             }
 
+            bmp?.Dispose();
             return bitmap;
         }
 

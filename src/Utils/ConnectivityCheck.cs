@@ -57,7 +57,7 @@ namespace SydaRo.Utils
         //                context value. The context value is passed to any status callback function set by an application's prior calls
         //                to the InternetSetStatusCallback function.
 
-        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = true, SetLastError = true)]
+        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = false, SetLastError = true)]
         static public extern IntPtr InternetConnect(IntPtr hInternetSession, string sServerName, int nServerPort, string sUsername, string sPassword, int lService, int lFlags, IntPtr lContext);
 
         // HttpOpenRequest
@@ -102,15 +102,15 @@ namespace SydaRo.Utils
          *     To get extended error information, call GetLastError
          */
 
-        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = true, SetLastError = true)]
+        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = false, SetLastError = true)]
         static public extern IntPtr HttpOpenRequest(IntPtr hConnect, string pwszVerb, string pwszObjectName, string pwszVersion, string pwszReferrer, IntPtr ppwszAcceptTypes, int dwFlags, int dwContext);
 
         // HttpQueryInfo
-        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = true, SetLastError = true)]
+        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = false, SetLastError = true)]
         static public extern int HttpQueryInfo(IntPtr hHttpRequest, int lInfoLevel, string sBuffer, ref int lBufferLength, ref long lIndex);
 
         // HttpSendRequest
-        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = true, SetLastError = true)]
+        [DllImport("wininet.dll", CharSet = CharSet.Auto, ExactSpelling = false, SetLastError = true)]
         static public extern IntPtr HttpSendRequest(IntPtr hHttpRequest, string sHeaders,
         int lHeadersLength, string sOptional, int lOptionalLength);
 

@@ -170,8 +170,11 @@ namespace SydaRo.Utils
                         // clear the flag
                         isMetroAppVisible = false;
 
-                        //function call to "EnumMonitorsCallBack"
-                        EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, callOutEnum, Marshal.GetComInterfaceForObject(pAppVisibility, typeof(IAppVisibility)));
+                        //function call to "EnumMonitorsCallBack"; the interface pointer and the object are released after it
+                        IntPtr pAppVisibilityInterface = Marshal.GetComInterfaceForObject(pAppVisibility, typeof(IAppVisibility));
+                        EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, callOutEnum, pAppVisibilityInterface);
+                        Marshal.Release(pAppVisibilityInterface);
+                        Marshal.FinalReleaseComObject(pAppVisibility);
                     }
                     catch (Exception ex)
                     {

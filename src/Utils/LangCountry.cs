@@ -1,6 +1,7 @@
 using SydaRo.Models;
 using Microsoft.Win32;
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
@@ -96,9 +97,10 @@ namespace SydaRo.Utils
             if (countryCode == string.Empty)
             {
                 // Substring(3) skips the language prefix and hyphen. For example "en-us" gives
-                // "us", then "US". A tag shorter than three characters throws
-                // ArgumentOutOfRangeException.
-                countryCode = LangCountry.GetLangCountryCode().Substring(3).ToUpperInvariant();
+                // "us", then "US". A tag shorter than three characters, as when no location is
+                // set, gives no country and so "WW".
+                string langCountry = LangCountry.GetLangCountryCode();
+                countryCode = langCountry.Length >= 3 ? langCountry.Substring(3).ToUpperInvariant() : string.Empty;
             }
             string regionCode = null;
             switch (countryCode)
@@ -173,6 +175,7 @@ namespace SydaRo.Utils
         }
 
         static RegionInfo RegionInfoObj;
+        static string RegionInfoCountry;
 
         /// <summary>
         /// Get Product Region code for current country
@@ -180,16 +183,19 @@ namespace SydaRo.Utils
         /// <returns>Product Region Code for current country</returns>
         public static LangCountry.RegionInfo GetProductRegionCodesForCountry(string country)
         {
-            // The result is cached on the first call, whatever country was passed. Later calls
-            // return the first country's RegionInfo even for a different argument.
-            if (RegionInfoObj == null)
+            // The result is cached for the country passed, and looked up again for another one.
+            if (RegionInfoObj == null || RegionInfoCountry != country)
             {
+                RegionInfoCountry = country;
                 try
                 {
                     XmlDocument RegionMappingFile = new XmlDocument();
 
                     var assembly = Assembly.GetExecutingAssembly();
-                    RegionMappingFile.Load(assembly.GetManifestResourceStream("SydaRo.Resources.RegionCodeMappings.xml"));
+                    using (Stream mappingStream = assembly.GetManifestResourceStream("SydaRo.Resources.RegionCodeMappings.xml"))
+                    {
+                        RegionMappingFile.Load(mappingStream);
+                    }
 
                     // The object is created before the lookup, so an unknown country still caches
                     // an instance with empty fields.
@@ -709,7 +715,11 @@ namespace SydaRo.Utils
         {
             // Reads the Nation value of the SYSTEM account hive (S-1-5-18). If that key is
             // missing, OpenSubKey returns null and GetValue throws NullReferenceException.
-            var returnObject = Registry.Users.OpenSubKey("S-1-5-18\\Control Panel\\International\\Geo").GetValue("Nation", "");
+            object returnObject;
+            using (RegistryKey geoKey = Registry.Users.OpenSubKey("S-1-5-18\\Control Panel\\International\\Geo"))
+            {
+                returnObject = geoKey.GetValue("Nation", "");
+            }
             string returnValue;
             // Numeric GEO nation ids are compared as strings and mapped to ISO 3166 two-letter
             // codes.

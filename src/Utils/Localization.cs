@@ -88,14 +88,13 @@ namespace SydaRo.Utils
             // Each language is a child element of the root named by the locale code, for example
             // "en-US".
             LangNode = LocalizationXmlDoc.DocumentElement.SelectSingleNode(Localization.LangCountryForTranslationXml);
-            // Bindings use the requested code. The en-US fallback below changes only LangNode and
-            // LangCountryForTranslationXml.
-            LocXMLDataProvider.XPath = "HPWarrantyCheck_Trans/" + LangCountryForTranslationXml;
             if(LangNode == null)
             {
                 LangCountryForTranslationXml = "en-US";
                 LangNode = LocalizationXmlDoc.DocumentElement.SelectSingleNode(Localization.LangCountryForTranslationXml);
             }
+            // Bindings use the code in use, so they follow the en-US fallback too.
+            LocXMLDataProvider.XPath = "HPWarrantyCheck_Trans/" + LangCountryForTranslationXml;
 
             // False only when neither the requested locale nor en-US exists in the XML.
             return LangNode != null;
