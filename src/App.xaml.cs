@@ -1106,23 +1106,22 @@ namespace SydaRo
 
                 firstDate = (DateTime)sortedListOfDates.GetByIndex(itemCount);
                 span = preferredEarliestDate - firstDate;
-                // When the preferred date is a full buffer past the latest date, the buffer is
-                // counted from that latest date instead. The result is then later than the
-                // preferred date.
+                // The preferred date is also kept when it is at least a full buffer after the
+                // latest scheduled date.
                 if (span.TotalDays >= bufferInDays)
                 {
-                    return firstDate.Add(new TimeSpan(bufferInDays, 0, 0, 0));
+                    return preferredEarliestDate;
                 }
 
                 DateTime nextReqDate = new DateTime();
                 nextReqDate = preferredEarliestDate;
-                // Each date that comes closer than the buffer pushes the candidate to that date
-                // plus the buffer. Dates further out leave it unchanged.
+                // Each date that comes closer than the buffer, on either side, pushes the candidate
+                // to that date plus the buffer. Dates further out leave it unchanged.
                 foreach (DictionaryEntry currentEntry in sortedListOfDates)
                 {
                     firstDate = (DateTime)currentEntry.Value;
                     span = firstDate - nextReqDate;
-                    if (span.TotalDays < bufferInDays)
+                    if (Math.Abs(span.TotalDays) < bufferInDays)
                     {
                         nextReqDate = firstDate.Add(new TimeSpan(bufferInDays, 0, 0, 0));
                     }
@@ -1890,7 +1889,7 @@ namespace SydaRo
                                         exitMethod = "postpone";
                                         if (CurrentProduct.Warranty.IsPostwarrantyExcluded())
                                         {
-                                            postponeReason = "past expiry";
+                                            postponeReason = "Past expiry";
                                         }
                                         else if ((CurrentProduct.Warranty.CurrentPostWarrantyStatus == WarrantyInfo.PostWarrantyStatus.AfterGracePeriod)
                                             || (CurrentProduct.Warranty.CurrentSecondCPtatus == WarrantyInfo.SecondCPStatus.AfterGracePeriod)
@@ -2171,12 +2170,16 @@ namespace SydaRo
                     break;
                 case StatusType.PostWarranty:
                 case StatusType.PostWarrantyStatusOnly:
-                    // PW: after ED + EligibilityPeriodDaysAfterExpiryForPW days
+                    // PW: after ED + EligibilityPeriodDaysAfterExpiryForPW days, but not before 30 days from today
                     if (DateTime.Now > productToSchedule.Warranty.overallWarrantyEndDate)
                     {
-                        nextScheduledDate = productToSchedule.Warranty.overallWarrantyEndDate
+                        DateTime nextScheduledPWTime = productToSchedule.Warranty.overallWarrantyEndDate
                                             .Add(new TimeSpan(productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForPW,
                                                     DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second));
+                        if (nextScheduledPWTime > nextScheduledDate)
+                        {
+                            nextScheduledDate = nextScheduledPWTime;
+                        }
                     }
                     else
                     {

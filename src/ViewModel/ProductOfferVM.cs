@@ -60,8 +60,7 @@ namespace SydaRo.ViewModel
         {
             get
             {
-                // Rebuilt on every read from OfferTags, and no change notice is raised for it when
-                // OfferTags changes.
+                // Rebuilt on every read from OfferTags; OfferTags raises its change notice.
                 return Common.GetInlineCollection(OfferTags);
             }
         }
@@ -70,7 +69,13 @@ namespace SydaRo.ViewModel
         public string OfferTags
         {
             get { return _OfferTags; }
-            set { SetProperty(ref _OfferTags, value); }
+            set
+            {
+                if (SetProperty(ref _OfferTags, value))
+                {
+                    OnPropertyChanged(nameof(OfferDesc));
+                }
+            }
         }
 
         private string _CarePackPlanTitle;
@@ -100,9 +105,7 @@ namespace SydaRo.ViewModel
         public string DiscountDisclaimerPrinterOw
         {
             get { return _DiscountDisclaimerPrinterOw; }
-            // Plain setter with no change notice, so bound views do not see updates made after
-            // binding.
-            set { _DiscountDisclaimerPrinterOw = value; }
+            set { SetProperty(ref _DiscountDisclaimerPrinterOw, value); }
         }
 
         public string DiscountDisclaimerPrinterOw2

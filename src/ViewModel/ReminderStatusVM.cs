@@ -47,6 +47,8 @@ namespace SydaRo.ViewModel
                     ShowUserOptions = true;
                     // The printer opt-out shows only when the service offered that exact choice.
                     ShowIDontUsePrinter = _userChoices.Contains(WarrantyInfo.UserOptions.INoLongerUseThisPrinter);
+                    // Hidden unless this list holds a remind-me choice with a text.
+                    ShowRemindMeLater = false;
                     for (var i = 0; i <= _userChoices.Count - 1; i++)
                     {
                         // Only the first choice whose name starts with "RemindMe" is used; the

@@ -157,7 +157,7 @@ namespace SydaRo.Resources.UserControls
                 ProcessStartInfo information = new ProcessStartInfo("control.exe");
                 information.Arguments = "intl.cpl,,1";
                 // Failures to start the applet are ignored on purpose; no message is shown.
-                Process.Start(information);
+                Process.Start(information)?.Dispose();
             }
             catch { } // Nothing we can do here, no error message
         }
