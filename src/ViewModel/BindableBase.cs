@@ -21,12 +21,12 @@ namespace SydaRo.ViewModel
                 return false;
             }
             storage = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            OnPropertyChanged(propertyName);
             return true;
         }
 
         /// <summary>
-        /// Notifies a change of a property that is computed from others.
+        /// Notifies a change of the named property, also one computed from others.
         /// </summary>
         protected void OnPropertyChanged(string propertyName)
         {
