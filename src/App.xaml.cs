@@ -1892,7 +1892,7 @@ namespace SydaRo
                                             postponeReason = "Past expiry";
                                         }
                                         else if ((CurrentProduct.Warranty.CurrentPostWarrantyStatus == WarrantyInfo.PostWarrantyStatus.AfterGracePeriod)
-                                            || (CurrentProduct.Warranty.CurrentSecondCPtatus == WarrantyInfo.SecondCPStatus.AfterGracePeriod)
+                                            || (CurrentProduct.Warranty.CurrentSecondCPStatus == WarrantyInfo.SecondCPStatus.AfterGracePeriod)
                                             || (CurrentProduct.Warranty.CurrentOOWStatus == WarrantyInfo.OOWWStatus.AfterGracePeriod))
                                         {
                                             postponeReason = "Past grace period";
@@ -3426,7 +3426,7 @@ namespace SydaRo
         {
             String retString = "https://support-redirect.example/Common/npcRedirectorPage.asp";
 
-            string contextInfo = CurrentProduct.Warranty.GetVedioContext();
+            string contextInfo = CurrentProduct.Warranty.GetVideoContext();
 
             return retString + "?PNumber="+ EncodeURL(CurrentProduct.ProductNumber) + "&PName="+ CurrentProduct.ProductName + "&Country=" + SystemInfo.CountryCode + "&Lang=" + SystemInfo.LanguageCode +
                 "&Source=" + MyHP.Source + "&PL=" + CurrentProduct.ProductLineCode + contextInfo + "&SerialNumber=" + EncodeURL(CurrentProduct.SerialNumber);

@@ -27,7 +27,7 @@ namespace SydaRo.Models
         internal static string _countryCode = SystemInfo.CountryCode;
 
         /// <summary>
-        /// Countryconde we are going to check
+        /// Country code we are going to check
         /// </summary>
         internal static string CountryCode
         {
@@ -97,7 +97,7 @@ namespace SydaRo.Models
                 // the query throw, and the method returns false.
                 XmlNode node = xmlDoc.DocumentElement.SelectSingleNode($"Item[Name='{name}']");
                 XmlNode depAndNode = node.SelectSingleNode("DependsAnd");
-                XmlNode depOrdNode = node.SelectSingleNode("DependsOr");
+                XmlNode depOrNode = node.SelectSingleNode("DependsOr");
 
                 if (!string.IsNullOrEmpty(pl))
                 {
@@ -106,27 +106,27 @@ namespace SydaRo.Models
                     ProductLineCode = pl;
                 }
 
-                bool bPath = false;
+                bool isValid = false;
                 if (depAndNode != null)
                 {
                     // In every branch the item node itself is walked; only the combining mode
                     // differs.
-                    bPath = IsDependMatch(node, true);
+                    isValid = IsDependMatch(node, true);
                 }
-                else if (depOrdNode != null)
+                else if (depOrNode != null)
                 {
-                    bPath = IsDependMatch(node, false);
+                    isValid = IsDependMatch(node, false);
                 }
                 else
                 {
-                    bPath = IsDependMatch(node, false); // if no depend node, or depend or
+                    isValid = IsDependMatch(node, false); // if no depend node, or depend or
                 }
 
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage($"IsItemValid: {name} {bPath}", DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage($"IsItemValid: {name} {isValid}", DebugLog.IndentType.None);
                 }
-                return bPath;
+                return isValid;
             }
             catch (Exception ex)
             {

@@ -38,7 +38,7 @@ namespace SydaRo.Models
         protected string m_ProductLineCode = null;
         protected string m_ProductLineGroup = null;
         protected string m_PIDSRetry = null;
-        protected string m_ProducNametOID = null;
+        protected string m_ProductNameOID = null;
         private string m_ProductSeriesOID = null;
         protected int m_HardwareFamilyCode = 0;
         protected DateTime m_LiveDate = DateTime.MinValue;
@@ -745,11 +745,11 @@ namespace SydaRo.Models
         /// is 5, so "3" gives 2023 and "7" gives 2017. From 2030 on, the split drops back by ten,
         /// so the mapping wraps again.
         /// </summary>
-        private int GetYear(string YChar)
+        private int GetYear(string yearChar)
         {
             // Throws on a non-digit character; the callers only pass characters already checked
             // with Information.IsNumeric.
-            int year = Convert.ToInt32(YChar);
+            int year = Convert.ToInt32(yearChar);
             int currentDigit = DateTime.Today.Year - 2010;
             if (currentDigit >= 10)
             {
@@ -1003,10 +1003,10 @@ namespace SydaRo.Models
 
         public string ProductNameOID
         {
-            get { return m_ProducNametOID; }
+            get { return m_ProductNameOID; }
             set
             {
-                m_ProducNametOID = value;
+                m_ProductNameOID = value;
                 ProductRegistryKey.SetValue("ProductNameOID", value);
             }
         }
@@ -2086,13 +2086,13 @@ namespace SydaRo.Models
         /// </summary>
         private DateTime GetShortDateValueFromRegistry(string regName)
         {
-            DateTime DateVal = new DateTime();
+            DateTime dateVal = new DateTime();
             string val = (string)this.ProductRegistryKey.GetValue(regName, string.Empty);
             if (val != string.Empty)
             {
                 try
                 {
-                    DateVal = Convert.ToDateTime(val);
+                    dateVal = Convert.ToDateTime(val);
                 }
                 catch (Exception ex)
                 {
@@ -2103,7 +2103,7 @@ namespace SydaRo.Models
                 }
             }
 
-            return DateVal;
+            return dateVal;
         }
 
         /// <summary>
@@ -2131,10 +2131,10 @@ namespace SydaRo.Models
                     m_ProductName = (string)ProductRegistryKey.GetValue("ProductName", string.Empty);
                     // "ProductOID" is read first; "ProductNameOID", the name the setter writes, is
                     // only used when that is empty.
-                    m_ProducNametOID = (string)ProductRegistryKey.GetValue("ProductOID", string.Empty);
-                    if (m_ProducNametOID == string.Empty)
+                    m_ProductNameOID = (string)ProductRegistryKey.GetValue("ProductOID", string.Empty);
+                    if (m_ProductNameOID == string.Empty)
                     {
-                        m_ProducNametOID = (string)ProductRegistryKey.GetValue("ProductNameOID", string.Empty);
+                        m_ProductNameOID = (string)ProductRegistryKey.GetValue("ProductNameOID", string.Empty);
                     }
                     m_PIDSRetry = (string)ProductRegistryKey.GetValue("PIDSRetry", string.Empty);
                     m_ProductSeriesOID = (string)ProductRegistryKey.GetValue("ProductSeriesOID", string.Empty);
@@ -2469,10 +2469,10 @@ namespace SydaRo.Models
                 // current even if the query fails.
                 Warranty.InitialCampaignCode = Warranty.CampaignCode;
                 bool carepackStatus;
-                CarepackDetails CPD = ProductQuery.GetCarepackInfoForProduct(m_ProductNumber, m_SerialNumber, m_ProductLineGroup, SystemInfo.CountryCode, SystemInfo.LanguageCode, Warranty.CampaignCode, this, out carepackStatus);
+                CarepackDetails carepackDetails = ProductQuery.GetCarepackInfoForProduct(m_ProductNumber, m_SerialNumber, m_ProductLineGroup, SystemInfo.CountryCode, SystemInfo.LanguageCode, Warranty.CampaignCode, this, out carepackStatus);
                 // On no response the link is cleared and CLMError set. The check date is left
                 // alone, so NeedToPullCarepackLink asks again on the next run.
-                if (CPD == null)
+                if (carepackDetails == null)
                 {
                     if (DebugLog.IsDebug)
                     {
@@ -2486,18 +2486,18 @@ namespace SydaRo.Models
                 }
 
                 CLMError = false;
-                CarepackLink = CPD.CarepackLink;
-                CoverageYears = CPD.CoverageYears;
-                DiscountTags = CPD.DiscountTags;
-                DiscountExpiryDate = CPD.DiscountExpiry.Date;
-                this.CarepackEnabled = CPD.Enabled;
-                CarepackPostponeDate = CPD.PostponeTill;
-                CarepackCategoryIndex = CPD.CategoryIndex;
-                Throttle = CPD.Throttle;
-                ThrottlePeriod = CPD.ThrottlePeriod;
-                OfferTitle = CPD.OfferTitle;
-                CTAText = CPD.CTAText;
-                Video = CPD.Video;
+                CarepackLink = carepackDetails.CarepackLink;
+                CoverageYears = carepackDetails.CoverageYears;
+                DiscountTags = carepackDetails.DiscountTags;
+                DiscountExpiryDate = carepackDetails.DiscountExpiry.Date;
+                this.CarepackEnabled = carepackDetails.Enabled;
+                CarepackPostponeDate = carepackDetails.PostponeTill;
+                CarepackCategoryIndex = carepackDetails.CategoryIndex;
+                Throttle = carepackDetails.Throttle;
+                ThrottlePeriod = carepackDetails.ThrottlePeriod;
+                OfferTitle = carepackDetails.OfferTitle;
+                CTAText = carepackDetails.CTAText;
+                Video = carepackDetails.Video;
 
                 if (DiscountExpiryDate.Year == 1)
                 {
@@ -2516,7 +2516,7 @@ namespace SydaRo.Models
                 CarepackCheckDate = DateTime.Now;
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage(CPD.ToString(), DebugLog.IndentType.None);
+                    DebugLog.LogDebugMessage(carepackDetails.ToString(), DebugLog.IndentType.None);
                 }
 
                 // if we get an unexpected coverage yrs, we must use hardcoded values

@@ -18,20 +18,20 @@ namespace SydaRo.Models
         /// <summary>
         /// Cached per country; ConfigParser.CountryCode clears these values through ClearCache.
         /// </summary>
-        private static bool? _isValidContry = null;
+        private static bool? _isValidCountry = null;
 
-        private static bool? _isAPJContry = null;
+        private static bool? _isAPJCountry = null;
 
-        private static bool? _isAPJContryForR6 = null;
+        private static bool? _isAPJCountryForR6 = null;
 
-        private static bool? _isLAContryForR6 = null;
+        private static bool? _isLACountryForR6 = null;
 
         public static void ClearCache()
         {
-            _isValidContry = null;
-            _isAPJContry = null;
-            _isAPJContryForR6 = null;
-            _isLAContryForR6 = null;
+            _isValidCountry = null;
+            _isAPJCountry = null;
+            _isAPJCountryForR6 = null;
+            _isLACountryForR6 = null;
         }
 
         public static bool IsEOLOnly()
@@ -66,43 +66,43 @@ namespace SydaRo.Models
             }
             else
             {
-                if (_isValidContry.HasValue)
+                if (_isValidCountry.HasValue)
                 {
-                    return _isValidContry.Value;
+                    return _isValidCountry.Value;
                 }
                 else
                 {
                     // Each region check stops at the first true result.
-                    _isValidContry = configParser.IsItemValid("ValidNACountry") || configParser.IsItemValid("ValidLACountry") ||
+                    _isValidCountry = configParser.IsItemValid("ValidNACountry") || configParser.IsItemValid("ValidLACountry") ||
                        configParser.IsItemValid("ValidEMEACountry") || configParser.IsItemValid("ValidAPJCountry");
-                    return _isValidContry.Value;
+                    return _isValidCountry.Value;
                 }
             }
         }
 
         public static bool IsAPJCountry()
         {
-            if (_isAPJContry.HasValue)
+            if (_isAPJCountry.HasValue)
             {
-                return _isAPJContry.Value;
+                return _isAPJCountry.Value;
             }
             else
             {
-                _isAPJContry = configParser.IsItemValid("ValidAPJCountry");
-                return _isAPJContry.Value;
+                _isAPJCountry = configParser.IsItemValid("ValidAPJCountry");
+                return _isAPJCountry.Value;
             }
         }
 
         public static bool IsAPJCountryForR6()
         {
-            if (_isAPJContryForR6.HasValue)
+            if (_isAPJCountryForR6.HasValue)
             {
-                return _isAPJContryForR6.Value;
+                return _isAPJCountryForR6.Value;
             }
             else
             {
-                _isAPJContryForR6 = configParser.IsItemValid("ValidAPJR6Country");
-                return _isAPJContryForR6.Value;
+                _isAPJCountryForR6 = configParser.IsItemValid("ValidAPJR6Country");
+                return _isAPJCountryForR6.Value;
             }
         }
 
@@ -110,7 +110,7 @@ namespace SydaRo.Models
         /// The result is not cached because it depends on the product line. Passing a line also
         /// updates the parser's shared ProductLineCode.
         /// </summary>
-        public static bool IsAPJPrinter(string produceLineCode)
+        public static bool IsAPJPrinter(string productLineCode)
         {
             if (!IsAPJCountryForR6())
             {
@@ -118,40 +118,40 @@ namespace SydaRo.Models
             }
 
             // Printers without YMD are offered only to users who have opted in.
-            if (ProductLines.IsPrinterNoYMD(produceLineCode) && !Common.OptedIn)
+            if (ProductLines.IsPrinterNoYMD(productLineCode) && !Common.OptedIn)
             {
                 return false;
             }
 
-            return configParser.IsItemValid("ValidAPJPrinter", produceLineCode);
+            return configParser.IsItemValid("ValidAPJPrinter", productLineCode);
         }
 
         public static bool IsLACountryForR6()
         {
-            if (_isLAContryForR6.HasValue)
+            if (_isLACountryForR6.HasValue)
             {
-                return _isLAContryForR6.Value;
+                return _isLACountryForR6.Value;
             }
             else
             {
-                _isLAContryForR6 = configParser.IsItemValid("ValidLAR6Country");
-                return _isLAContryForR6.Value;
+                _isLACountryForR6 = configParser.IsItemValid("ValidLAR6Country");
+                return _isLACountryForR6.Value;
             }
         }
 
-        public static bool IsLAPrinter(string produceLineCode)
+        public static bool IsLAPrinter(string productLineCode)
         {
             if (!IsLACountryForR6())
             {
                 return false;
             }
 
-            if (ProductLines.IsPrinterNoYMD(produceLineCode) && !Common.OptedIn)
+            if (ProductLines.IsPrinterNoYMD(productLineCode) && !Common.OptedIn)
             {
                 return false;
             }
 
-            return configParser.IsItemValid("ValidLAPrinter", produceLineCode);
+            return configParser.IsItemValid("ValidLAPrinter", productLineCode);
         }
         #endregion
     }

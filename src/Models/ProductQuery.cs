@@ -89,7 +89,7 @@ namespace SydaRo.Models
             // There may be times where we get a cp with a blank URL, if so return notfound
             CarepackDetails result = null;
             int productType = 0;
-            string json = (HSCServerURL + 
+            string serviceEndpoint = (HSCServerURL + 
                 "CrestInfo.svc/GetCarePackInfoListForProduct?ProductNumber=" + productNumber + 
                 "&SerialNumber=" + serialNumber + 
                 "&GBU=" + (gbu == "PRN" && !ComputerProduct.IsHPMachine ? "NHP" : gbu) +
@@ -104,8 +104,8 @@ namespace SydaRo.Models
             try
             {
                 var serializer = new DataContractJsonSerializer(typeof(CarepackDetails[]));
-                bool retry = false;
-                using (HttpWebResponse response = GetWebResponse(json, "POST"))
+                bool isParsed = false;
+                using (HttpWebResponse response = GetWebResponse(serviceEndpoint, "POST"))
                 {
                     if (response != null)
                     {
@@ -117,7 +117,7 @@ namespace SydaRo.Models
                             result = ((CarepackDetails[])serializer.ReadObject(responseStream))[0];
                             // Set only after a successful parse, so the blank-link check never
                             // runs on a null result.
-                            retry = true;
+                            isParsed = true;
                             responseStream.Close();
                         }
                         response.Close();
@@ -126,7 +126,7 @@ namespace SydaRo.Models
                 
                 // A parsed care pack with an empty link is marked "NotFound" so callers can tell
                 // it apart from having no result.
-                if (retry && string.IsNullOrEmpty(result.CarepackLink))
+                if (isParsed && string.IsNullOrEmpty(result.CarepackLink))
                 {
                     result.CarepackLink = "NotFound";
                 }
@@ -204,23 +204,23 @@ namespace SydaRo.Models
 
                 // Only the first device is checked; it is returned if identified, and null is
                 // returned otherwise.
-                foreach (DeviceInfoProperties device2 in pidResult.DeviceList)
+                foreach (DeviceInfoProperties deviceInfo in pidResult.DeviceList)
                 {
                     ProductIDServiceResult prod = new ProductIDServiceResult();
-                    if (device2.Identified.HasValue && device2.Identified.Value)
+                    if (deviceInfo.Identified.HasValue && deviceInfo.Identified.Value)
                     {
-                        prod.FaqLink = device2.FaqLink;
-                        prod.LgImgUri = device2.ImageLink;
-                        prod.ManualLink = device2.ManualLink;
-                        prod.ProductAudience = device2.ProductAudience;
-                        prod.ProductBigSeriesOid = device2.ProductBigSeriesOID;
-                        prod.ProductLineCode = device2.ProductLineCode;
-                        prod.ProductName = device2.ProductName;
-                        prod.ProductNumber = device2.ProductNumber;
-                        prod.SmImgUri = device2.ImageLink;
-                        prod.SupportLink = device2.SupportLink;
+                        prod.FaqLink = deviceInfo.FaqLink;
+                        prod.LgImgUri = deviceInfo.ImageLink;
+                        prod.ManualLink = deviceInfo.ManualLink;
+                        prod.ProductAudience = deviceInfo.ProductAudience;
+                        prod.ProductBigSeriesOid = deviceInfo.ProductBigSeriesOID;
+                        prod.ProductLineCode = deviceInfo.ProductLineCode;
+                        prod.ProductName = deviceInfo.ProductName;
+                        prod.ProductNumber = deviceInfo.ProductNumber;
+                        prod.SmImgUri = deviceInfo.ImageLink;
+                        prod.SupportLink = deviceInfo.SupportLink;
                         // A missing product type defaults to "1".
-                        prod.ProductType = (!device2.ProductType.HasValue) ? "1" : device2.ProductType.ToString();
+                        prod.ProductType = (!deviceInfo.ProductType.HasValue) ? "1" : deviceInfo.ProductType.ToString();
                         if (!string.IsNullOrEmpty(prod.SupportLink))
                         {
                             if (prod.SupportLink.ToLower().StartsWith("http://") || prod.SupportLink.ToLower().StartsWith("https://"))
@@ -231,21 +231,21 @@ namespace SydaRo.Models
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(device2.DetectMethod))
+                        if (!string.IsNullOrEmpty(deviceInfo.DetectMethod))
                         {
                             // Convert.ToInt32 throws on non-numeric text; that is caught below and
                             // the whole lookup returns null.
-                            prod.DetectMethod = Convert.ToInt32(device2.DetectMethod);
+                            prod.DetectMethod = Convert.ToInt32(deviceInfo.DetectMethod);
                         }
 
-                        if (!string.IsNullOrEmpty(device2.ProductNameOID))
+                        if (!string.IsNullOrEmpty(deviceInfo.ProductNameOID))
                         {
-                            prod.ProductNameOid = Convert.ToInt32(device2.ProductNameOID);
+                            prod.ProductNameOid = Convert.ToInt32(deviceInfo.ProductNameOID);
                         }
 
-                        if (!string.IsNullOrEmpty(device2.ProductSeriesOID))
+                        if (!string.IsNullOrEmpty(deviceInfo.ProductSeriesOID))
                         {
-                            prod.ProductSeriesOid = Convert.ToInt32(device2.ProductSeriesOID);
+                            prod.ProductSeriesOid = Convert.ToInt32(deviceInfo.ProductSeriesOID);
                         }
 
                         return prod;
@@ -263,14 +263,14 @@ namespace SydaRo.Models
             return null;
         }
 
-        private static string[] GetOidsFromBrokerUrl(string brokrUrl)
+        private static string[] GetOidsFromBrokerUrl(string brokerUrl)
         {
             int count = 0;
             try
             {
                 XmlDocument responseXML = new XmlDocument();
                 // Without an explicit method, GetWebResponse uses GET.
-                using (HttpWebResponse response = GetWebResponse(brokrUrl))
+                using (HttpWebResponse response = GetWebResponse(brokerUrl))
                 {
                     if (response != null)
                     {

@@ -59,22 +59,22 @@ namespace SydaRo.Models
         /// </summary>
         public static void UpdateLangCountry()
         {
-            string oldCN = m_CountryCode == null ? string.Empty : m_CountryCode;
-            string oldLN = m_LanguageCode == null ? String.Empty : m_LanguageCode;
+            string previousCountryCode = m_CountryCode == null ? string.Empty : m_CountryCode;
+            string previousLanguageCode = m_LanguageCode == null ? String.Empty : m_LanguageCode;
 
-            string s = LangCountry.GetLangCountryCode();
-            string s2 = "";
+            string localeName = LangCountry.GetLangCountryCode();
+            string simulatedValue = "";
             if (Common.IsSimulatedForSampleUI)
             {
                 if (Common.WarrantyCheckerRegKey != null)
                 {
-                    s2 = (string)Common.WarrantyCheckerRegKey.GetValue("SimulatedLocale", string.Empty);
-                    if (s2 != string.Empty)
+                    simulatedValue = (string)Common.WarrantyCheckerRegKey.GetValue("SimulatedLocale", string.Empty);
+                    if (simulatedValue != string.Empty)
                     {
                         // A simulated locale replaces both the language and the country, and
-                        // clearing s2 keeps the language taken from that locale.
-                        s = s2;
-                        s2 = string.Empty; // Buid 1417 Defect 172924 - Stopping Language to get updated with Simulate value
+                        // clearing simulatedValue keeps the language taken from that locale.
+                        localeName = simulatedValue;
+                        simulatedValue = string.Empty; // Buid 1417 Defect 172924 - Stopping Language to get updated with Simulate value
                     }
                 }
             }
@@ -82,31 +82,31 @@ namespace SydaRo.Models
             {
                 if (Common.WarrantyCheckerRegKey != null)
                 {
-                    s2 = (string)Common.WarrantyCheckerRegKey.GetValue("SimulateLang", string.Empty);
+                    simulatedValue = (string)Common.WarrantyCheckerRegKey.GetValue("SimulateLang", string.Empty);
                 }
             }
 
-            if (s2 == "")
+            if (simulatedValue == "")
             {
-                m_LanguageCode = s.Length >= 2 ? s.Substring(0, 2) : string.Empty;
+                m_LanguageCode = localeName.Length >= 2 ? localeName.Substring(0, 2) : string.Empty;
             }
             else
             {
-                m_LanguageCode = s2;
+                m_LanguageCode = simulatedValue;
             }
 
-            m_CountryCode = s.Length >= 3 ? s.Substring(3).ToUpperInvariant() : string.Empty;
+            m_CountryCode = localeName.Length >= 3 ? localeName.Substring(3).ToUpperInvariant() : string.Empty;
             // Pushing the country here clears ProductConfig's caches whenever it changes.
             ConfigParser.CountryCode = m_CountryCode;
             Region = LangCountry.GetRegion(m_CountryCode);
 
-            if ((oldCN != m_CountryCode) || (oldLN != m_LanguageCode))
+            if ((previousCountryCode != m_CountryCode) || (previousLanguageCode != m_LanguageCode))
             {
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage(String.Format("UpdateLangCountry: CountryCode={0}; LanguageCode={1}" +
                        " previousCountryCode={2}; previousLanguageCode={3}",
-                       m_CountryCode, m_LanguageCode, oldCN, oldLN), DebugLog.IndentType.None);
+                       m_CountryCode, m_LanguageCode, previousCountryCode, previousLanguageCode), DebugLog.IndentType.None);
                 }
             }
 
@@ -124,12 +124,12 @@ namespace SydaRo.Models
             }
 
             string product_line = "6J"; // Set Winflash as the default
-            string s2 = "";
+            string simulatedProductLine = "";
             if (Common.WarrantyCheckerRegKey != null)
             {
-                s2 = (string)Common.WarrantyCheckerRegKey.GetValue("SimulateProductLineCode", string.Empty);
+                simulatedProductLine = (string)Common.WarrantyCheckerRegKey.GetValue("SimulateProductLineCode", string.Empty);
             }
-            if (s2 == "")
+            if (simulatedProductLine == "")
             {
                 try
                 {
@@ -154,10 +154,10 @@ namespace SydaRo.Models
 
                         using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\wmi", queryString))
                         {
-                            foreach (var systemInforObj in searcher.Get())
+                            foreach (var systemInfoObj in searcher.Get())
                             {
                                 // Only the first WMI result is used.
-                                product_line = (string)((ManagementObject)systemInforObj)["SystemFamily"];
+                                product_line = (string)((ManagementObject)systemInfoObj)["SystemFamily"];
                                 break;
                             }
                         }
@@ -193,7 +193,7 @@ namespace SydaRo.Models
             else // Moved this else part since whether the value we are reading from registery value or locally we should process it beyond this point regardless of where it came from
             {
                 // A simulated value is used exactly as stored, without trimming or remapping.
-                product_line = s2;
+                product_line = simulatedProductLine;
             }
             _pcProductLine = product_line;
             return product_line;

@@ -145,7 +145,7 @@ namespace SydaRo.Models
 
         public PostWarrantyStatus CurrentPostWarrantyStatus;
 
-        public SecondCPStatus CurrentSecondCPtatus;
+        public SecondCPStatus CurrentSecondCPStatus;
 
         public OOWWStatus CurrentOOWStatus;
 
@@ -238,7 +238,7 @@ namespace SydaRo.Models
         /// Returns call to action for the videos
         /// </summary>
         /// <returns></returns>
-        public string GetVedioContext()
+        public string GetVideoContext()
         {
             string context = IsProductInOOW() ? "&Context=EOLVideoWc" : "&Context=carepackvideowc";
             bool isInEW = SystemInfo.CountryCode == "US" && CurrentUIType == StatusType.EWWarranty && AssociatedProduct.IsConsumerPC;
@@ -1214,7 +1214,7 @@ namespace SydaRo.Models
 
             CurrentInWarrantyStatus = InWarrantyStatus.None;
             CurrentPostWarrantyStatus = PostWarrantyStatus.None;
-            CurrentSecondCPtatus = SecondCPStatus.None;
+            CurrentSecondCPStatus = SecondCPStatus.None;
             CurrentOOWStatus = OOWWStatus.None;
             
             if (AssociatedProduct.IsPCProduct || IsPrinterForPostWarranty())
@@ -1467,7 +1467,7 @@ namespace SydaRo.Models
                                     AfterEOS(daysPastEndDate);
                                 else
                                 {
-                                    CurrentSecondCPtatus = SecondCPStatus.AfterGracePeriod;
+                                    CurrentSecondCPStatus = SecondCPStatus.AfterGracePeriod;
                                     CurrentUIType = StatusType.SecondCPStatusOnly;
                                 }
                             }
@@ -1567,7 +1567,7 @@ namespace SydaRo.Models
                             return true; //block old users from getting the new discount after likely expiration
                     }
                 }
-                if (CurrentPostWarrantyStatus == PostWarrantyStatus.AfterLastReminderDay || CurrentOOWStatus == OOWWStatus.AfterLastReminderDay || CurrentSecondCPtatus == SecondCPStatus.AfterLastReminderDay)
+                if (CurrentPostWarrantyStatus == PostWarrantyStatus.AfterLastReminderDay || CurrentOOWStatus == OOWWStatus.AfterLastReminderDay || CurrentSecondCPStatus == SecondCPStatus.AfterLastReminderDay)
                 {
                     return true;
                 }
