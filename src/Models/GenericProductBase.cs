@@ -1478,9 +1478,9 @@ namespace SydaRo.Models
                     }
                     else if (IsPrinter)
                     {
-                        // Printers pull for UI types below 6 or extended-warranty status, and only
-                        // when the warranty reports an online link for printers.
-                        if ((int)Warranty.CurrentUIType < 6 || !Warranty.IsNotEWStatus)
+                        // Printers pull for UI types below InWarrantyStatusOnly or extended-warranty
+                        // status, and only when the warranty reports an online link for printers.
+                        if (Warranty.CurrentUIType < StatusType.InWarrantyStatusOnly || !Warranty.IsNotEWStatus)
                         {
                             needToPull = Warranty.IsOnlineHPLinkForPrinter();
                         }
