@@ -37,19 +37,18 @@ namespace SydaRo.Models
         {
             try
             {
-                byte[] bLicenseKeyAsBin = data;
-                byte[] bUnprotectedLicenseKey = null;
+                byte[] unprotectedData = null;
 
-                if ((bLicenseKeyAsBin != null) && (bLicenseKeyAsBin.Length > 0))
+                if ((data != null) && (data.Length > 0))
                 {
                     // The entropy must be exactly the bytes used by EncryptString, or Unprotect
                     // throws.
-                    bUnprotectedLicenseKey = ProtectedData.Unprotect(bLicenseKeyAsBin, GetRandomEntropy(), DataProtectionScope.LocalMachine);
+                    unprotectedData = ProtectedData.Unprotect(data, GetRandomEntropy(), DataProtectionScope.LocalMachine);
                 }
 
-                if ((bUnprotectedLicenseKey != null) && (bUnprotectedLicenseKey.Length > 0))
+                if ((unprotectedData != null) && (unprotectedData.Length > 0))
                 {
-                    return Encoding.Unicode.GetString(bUnprotectedLicenseKey);
+                    return Encoding.Unicode.GetString(unprotectedData);
                 }
             }
             catch (Exception e)
