@@ -44,7 +44,7 @@ namespace SydaRo.Utils {
         public static bool IsSimulatedForSampleUI;
         public static string ACServerUpdatesPath = string.Empty;
         public static string LogServerUrl = string.Empty;
-        private static bool SetRegKeyPaths_isFirstTime = true;
+        private static bool isFirstSetRegKeyPaths = true;
 
         internal static readonly string VelvitoCalmelix = "Velvito-Calmelix";
 
@@ -470,12 +470,12 @@ namespace SydaRo.Utils {
         public static Boolean SetRegKeyPaths(Boolean createWcKey, string appName = "", bool clearLogs = false) {
             AppInstance = (App)Application.Current;
             DebugLog.Init(appName == String.Empty ? AppProductName : appName, clearLogs);
-            if (SetRegKeyPaths_isFirstTime) {
+            if (isFirstSetRegKeyPaths) {
                 if (DebugLog.IsDebug) {
                     DebugLog.LogDebugMessage("============Begin " + (appName == String.Empty ? AppProductName : appName) + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", DebugLog.IndentType.None);
                 }
             }
-            SetRegKeyPaths_isFirstTime = false;
+            isFirstSetRegKeyPaths = false;
 
             if (DebugLog.IsDebug) {
                 DebugLog.LogDebugMessage("Setting registry paths and file path variables", DebugLog.IndentType.None);
@@ -759,28 +759,28 @@ namespace SydaRo.Utils {
             }
             BitmapImage bitmap = new BitmapImage();
             int maxTolerance = 245;
-            bool isUpdatedToBackColor = false;
+            bool loadFromFile = false;
             if (backColor != null) { //will be enabled only if background color is passed before actual call
                 for (int i = 0; i < bmp.Width; ++i) {
                     for (int j = 0; j < bmp.Height; ++j) {
                         System.Drawing.Color pixelColor = bmp.GetPixel(i, j);
                         if (pixelColor.A != 255) { //do our background conversion only if image isn't transparent already
-                            isUpdatedToBackColor = true;
+                            loadFromFile = true;
                             break;
                         } else if (pixelColor.R > maxTolerance && pixelColor.G > maxTolerance && pixelColor.B > maxTolerance) {
                             bmp.SetPixel(i, j, backColor.Value);
                         }
                     }
-                    if (isUpdatedToBackColor) {//do our background conversion only if image isn't transparent already
+                    if (loadFromFile) {//do our background conversion only if image isn't transparent already
                         break;
                     }
                 }
             } else {//don't do background conversion
                 // Without a back color, the file is loaded straight from its path.
-                isUpdatedToBackColor = true;
+                loadFromFile = true;
             }
 
-            if (isUpdatedToBackColor) {//BitmapImage doesn't support modification of source at run time
+            if (loadFromFile) {//BitmapImage doesn't support modification of source at run time
                 bitmap.BeginInit();
                 bitmap.UriSource = new Uri(src, UriKind.RelativeOrAbsolute);
                 bitmap.EndInit();
@@ -983,21 +983,21 @@ namespace SydaRo.Utils {
                     if (DebugLog.IsDebug) {
                         DebugLog.LogDebugMessage("campaign is oow, showing image");
                     }
-                    String ADD = String.Empty;
+                    String imageSuffix = String.Empty;
                     if (ProductLines.IsCommercialPrinter(product.ProductLineCode)) {
-                        ADD = "_Comm.png";
+                        imageSuffix = "_Comm.png";
                     } else if (Models.WarrantyInfo.IsConsumerPrinter(product.ProductLineCode, true)) {
-                        ADD = "_" + product.ProductLineCode + ".png";
+                        imageSuffix = "_" + product.ProductLineCode + ".png";
                     } else if (Models.SystemInfo.CountryCode == "US" && product.ProductLineCode == "KV") {
-                        ADD = "_DaaS.png";
+                        imageSuffix = "_DaaS.png";
                     } else {
-                        ADD = ".png";
+                        imageSuffix = ".png";
                     }
                     // The name is Upgrade_<ProductLineGroup> plus a suffix: "_Comm.png" for
                     // commercial printers, "_<line code>.png" for consumer printers, "_DaaS.png"
                     // for line KV in the US, and ".png" otherwise. Nothing is shown if that file
                     // is missing.
-                    string hwUpgradeImagePath = AppPath + @"\Resources\Images\HwUpgrades\Upgrade_" + product.ProductLineGroup + ADD;
+                    string hwUpgradeImagePath = AppPath + @"\Resources\Images\HwUpgrades\Upgrade_" + product.ProductLineGroup + imageSuffix;
                     if (File.Exists(hwUpgradeImagePath)) {
                         productOfferContainer.upgradeImage.Source = GetBitMapImageFrom(hwUpgradeImagePath);
                         productOfferContainer.upgradeImage.Visibility = Visibility.Visible;
@@ -1277,25 +1277,25 @@ namespace SydaRo.Utils {
                     // start moves to the closing "</>", so the tagged text is whatever lies
                     // between the '>' of the opening tag and that suffix.
                     start = res.IndexOf(suffix, iClose);
-                    Run run2 = new Run(res.Substring(iClose + 1, start - iClose - 1));
-                    run2.BaselineAlignment = BaselineAlignment.Center;
-                    inlines.Add(run2);
+                    Run taggedRun = new Run(res.Substring(iClose + 1, start - iClose - 1));
+                    taggedRun.BaselineAlignment = BaselineAlignment.Center;
+                    inlines.Add(taggedRun);
                     // The markup is a comma-separated list, and only the first letter of each item
                     // counts, case-insensitively: s is strikethrough, b is bold, c:<color> sets
                     // the foreground, and i adds an image. Letters outside this set are ignored.
                     foreach (String markupIn in res.Substring(iOpen + 1, iClose - iOpen - 1).Split(new Char[] { ',' })) {
                         switch (markupIn.Substring(0, 1).ToLowerInvariant()) {
                             case "s":
-                                run2.TextDecorations = System.Windows.TextDecorations.Strikethrough;
+                                taggedRun.TextDecorations = System.Windows.TextDecorations.Strikethrough;
                                 break;
                             case "b":
-                                run2.FontWeight = System.Windows.FontWeights.Bold;
+                                taggedRun.FontWeight = System.Windows.FontWeights.Bold;
                                 break;
                             case "c":
                                 // Skips the two characters "c:". The remainder must be a string
                                 // that ColorConverter accepts, such as "#0096D6" or a named color.
                                 string color = markupIn.Substring(2);
-                                run2.Foreground = new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString(color));
+                                taggedRun.Foreground = new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString(color));
                                 break;
                             case "i":
                                 Image image = new System.Windows.Controls.Image();
@@ -1306,11 +1306,11 @@ namespace SydaRo.Utils {
                                             string imageName = imageAttr.Substring(2);
                                             string imagePath = HPSAResourcesPath + @"\images\" + imageName;
                                             if (File.Exists(imagePath)) {
-                                                BitmapImage mLogo = new BitmapImage();
-                                                mLogo.BeginInit();
-                                                mLogo.UriSource = new Uri(imagePath, UriKind.RelativeOrAbsolute);
-                                                mLogo.EndInit();
-                                                image.Source = mLogo;
+                                                BitmapImage imageBitmap = new BitmapImage();
+                                                imageBitmap.BeginInit();
+                                                imageBitmap.UriSource = new Uri(imagePath, UriKind.RelativeOrAbsolute);
+                                                imageBitmap.EndInit();
+                                                image.Source = imageBitmap;
                                             }else {
                                                 image.Visibility = System.Windows.Visibility.Hidden;
                                             }

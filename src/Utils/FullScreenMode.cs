@@ -145,9 +145,9 @@ namespace SydaRo.Utils
             try
             {
                 // get the desktop window 
-                IntPtr desktoph = GetDesktopWindow();
+                IntPtr desktopHandle = GetDesktopWindow();
                 // get the shell window 
-                IntPtr shellh = GetShellWindow();
+                IntPtr shellHandle = GetShellWindow();
 
                 RECT appBounds = new RECT();
                 Rectangle screenBounds = new System.Drawing.Rectangle();
@@ -197,17 +197,17 @@ namespace SydaRo.Utils
                     GetWindowThreadProcessId(hwnd, ref pid);
 
                     // if this has focus
-                    Process pfocus = Process.GetProcessById(pid);
+                    Process focusProcess = Process.GetProcessById(pid);
                     // Process names are read only for logging and for the explorer exclusion
                     // below.
                     if (DebugLog.IsDebug)
                     {
-                        DebugLog.LogDebugMessage("dt=" + desktoph.ToString() + "; sh=" + shellh.ToString() + "; hwnd=" + hwnd.ToString() + "; proc=" +
-                                          pfocus.ProcessName + "\r\n");
+                        DebugLog.LogDebugMessage("dt=" + desktopHandle.ToString() + "; sh=" + shellHandle.ToString() + "; hwnd=" + hwnd.ToString() + "; proc=" +
+                                          focusProcess.ProcessName + "\r\n");
                     }
 
                     // if the current app is neither the desktop, the shell, nor the task bar, nor Modern app
-                    if (!hwnd.Equals(desktoph) && !hwnd.Equals(shellh) && pfocus.ProcessName != "explorer" && !isMetroAppVisible)
+                    if (!hwnd.Equals(desktopHandle) && !hwnd.Equals(shellHandle) && focusProcess.ProcessName != "explorer" && !isMetroAppVisible)
                     {
                         // get the dimensions of the current app 
                         GetWindowRect(hwnd, ref appBounds);

@@ -241,7 +241,7 @@ namespace SydaRo.Utils
         /// The country name document is loaded once and shared across calls. It is loaded lazily on
         /// first use.
         /// </summary>
-        static XmlDocument static_GetLocalizedCountryName_countryNamesXmlDoc;
+        static XmlDocument countryNamesXmlDoc;
 
         /// <summary>
         /// Get Localized country name using xml file.
@@ -249,10 +249,10 @@ namespace SydaRo.Utils
         /// <returns>Country Name string for country code</returns>
         public static string GetLocalizedCountryName(string countryCode, string languageCode)
         {
-            // Checking that static_GetLocalizedCountryName_countryNamesXmlDoc is empty 
-            if (static_GetLocalizedCountryName_countryNamesXmlDoc == null)
+            // Checking that countryNamesXmlDoc is empty 
+            if (countryNamesXmlDoc == null)
             {
-                static_GetLocalizedCountryName_countryNamesXmlDoc = new XmlDocument();
+                countryNamesXmlDoc = new XmlDocument();
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("loading country names from xml");
@@ -262,7 +262,7 @@ namespace SydaRo.Utils
                 // GetManifestResourceStream returns null for a wrong resource name, and Load then
                 // throws. The exception is not caught here, and the field is already non-null, so
                 // later calls query an empty document.
-                static_GetLocalizedCountryName_countryNamesXmlDoc.Load(assembly.GetManifestResourceStream("SydaRo.Resources.Strings.CountryNames.xml"));
+                countryNamesXmlDoc.Load(assembly.GetManifestResourceStream("SydaRo.Resources.Strings.CountryNames.xml"));
             }
             //Assigning the current language name to the variable langLocaleName
             var langLocaleName = System.Globalization.CultureInfo.CurrentUICulture.Name;
@@ -284,23 +284,23 @@ namespace SydaRo.Utils
                 langLocaleCountryCode = languageCode + "-" + countryCode;
             }
             // select value pair of xml basedd on their country code
-            XmlNode xmlNode = static_GetLocalizedCountryName_countryNamesXmlDoc.DocumentElement.SelectSingleNode(langLocaleCountryCode);
+            XmlNode xmlNode = countryNamesXmlDoc.DocumentElement.SelectSingleNode(langLocaleCountryCode);
             // If xmlNode is null, then return only language code country name that is present in xml for a particular language code as per langLocalCountryCode is not found in xml
             if (xmlNode == null)
             {
                 // Falls back first to a language-only node such as "fr", then to "en".
-                xmlNode = static_GetLocalizedCountryName_countryNamesXmlDoc.DocumentElement.SelectSingleNode(languageCode);
+                xmlNode = countryNamesXmlDoc.DocumentElement.SelectSingleNode(languageCode);
             }
             if (xmlNode == null)
             {
-                xmlNode = static_GetLocalizedCountryName_countryNamesXmlDoc.DocumentElement.SelectSingleNode("en");
+                xmlNode = countryNamesXmlDoc.DocumentElement.SelectSingleNode("en");
             }
             if (xmlNode != null)
             {
-                XmlNode cNode = xmlNode.SelectSingleNode(countryCode);
-                if (cNode != null)
+                XmlNode countryNode = xmlNode.SelectSingleNode(countryCode);
+                if (countryNode != null)
                 {
-                    return cNode.InnerText;
+                    return countryNode.InnerText;
                 }
             }
             // The result is "United States" whenever no language node contains an element for the

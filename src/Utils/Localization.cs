@@ -109,46 +109,46 @@ namespace SydaRo.Utils
         {
             try
             {
-                foreach(XmlNode countryNodes in LangNode.ChildNodes)
+                foreach(XmlNode entryNode in LangNode.ChildNodes)
                 {
-                    string elemType = countryNodes.Name;
+                    string elementName = entryNode.Name;
                     object uiElement = null;
                     // Keys ending in "72" map to the element named without those two characters.
-                    if(elemType.EndsWith("72"))
+                    if(elementName.EndsWith("72"))
                     {
-                        uiElement = uiElementObj.FindName(elemType.Substring(0, countryNodes.Name.Length - 2));
+                        uiElement = uiElementObj.FindName(elementName.Substring(0, entryNode.Name.Length - 2));
                     }
-                    else if(countryCodeForPhone != null && elemType.EndsWith(countryCodeForPhone))
+                    else if(countryCodeForPhone != null && elementName.EndsWith(countryCodeForPhone))
                     {
                         // The suffix is cut by a fixed three characters. This matches
                         // countryCodeForPhone only for two-letter country codes, e.g.
-                        // "txtPhone_US" becomes "txtPhone". Because elemType is stripped here, a
+                        // "txtPhone_US" becomes "txtPhone". Because elementName is stripped here, a
                         // country-specific entry gets the same font handling as its base key.
-                        elemType = countryNodes.Name.Substring(0, countryNodes.Name.Length - 3);
-                        uiElement = uiElementObj.FindName(elemType);
+                        elementName = entryNode.Name.Substring(0, entryNode.Name.Length - 3);
+                        uiElement = uiElementObj.FindName(elementName);
                     }
                     else
                     {
-                        uiElement = uiElementObj.FindName(elemType);
+                        uiElement = uiElementObj.FindName(elementName);
                     }
 
 
                     if(uiElement != null)
                     {
                         if(uiElement is Button)
-                            ((Button)uiElement).Content = countryNodes.InnerText;
+                            ((Button)uiElement).Content = entryNode.InnerText;
                         else
                         {
                             if(uiElement is TextBlock)
-                                ((TextBlock)uiElement).Text = countryNodes.InnerText;
+                                ((TextBlock)uiElement).Text = entryNode.InnerText;
                             else if(uiElement is Documents.Run)
-                                ((Documents.Run)uiElement).Text = countryNodes.InnerText;
+                                ((Documents.Run)uiElement).Text = entryNode.InnerText;
 
                             // Keys listed here are not plain text. They are rebuilt by
                             // GetPhoneText into styled inlines, with the font style resource
                             // chosen here.
                             string textFontRunResource = string.Empty;
-                            switch(elemType)
+                            switch(elementName)
                             {
                                 case "txtPhoneOfferDiscountExpiryText":
                                 case "txtDiscountDisclaimerPC":
@@ -184,7 +184,7 @@ namespace SydaRo.Utils
                                     // The assistant name must appear after the first character. If
                                     // it is at index 0 or missing, the plain text set above stays
                                     // as it is.
-                                    int indx = countryNodes.InnerText.IndexOf(hpsa);
+                                    int indx = entryNode.InnerText.IndexOf(hpsa);
                                     if(indx > 0)
                                     {
                                         TextBlock hpsaOpt = (TextBlock)uiElement;
@@ -192,7 +192,7 @@ namespace SydaRo.Utils
                                         // name, and after. The click handler depends on which
                                         // popup hosts the text.
                                         hpsaOpt.Inlines.Clear();
-                                        hpsaOpt.Inlines.Add(countryNodes.InnerText.Substring(0, indx));
+                                        hpsaOpt.Inlines.Add(entryNode.InnerText.Substring(0, indx));
                                         Documents.Run hpsaHyperlink = new Documents.Run(hpsa) { Style = (Style)uiElementObj.FindResource("CompactFontLinkRun") };
                                         if(uiElementObj is AdditionalInfoPopup)
                                         {
@@ -205,7 +205,7 @@ namespace SydaRo.Utils
                                             hpsaHyperlink.MouseLeftButtonUp += hpsaPopup.On_HPSASettingsClick;
                                         }
                                         hpsaOpt.Inlines.Add(hpsaHyperlink);
-                                        hpsaOpt.Inlines.Add(countryNodes.InnerText.Substring(indx + hpsa.Length));
+                                        hpsaOpt.Inlines.Add(entryNode.InnerText.Substring(indx + hpsa.Length));
                                     }
                                 }
                             }
@@ -217,7 +217,7 @@ namespace SydaRo.Utils
                                 textControl.Inlines.Clear();
                                 // The full entry name, including any country suffix, is passed so
                                 // the same XML entry is looked up again.
-                                textControl.InlineList = GetPhoneText(uiElementObj, countryNodes.Name, textFontRunResource, countryCodeForPhone, forProduct);
+                                textControl.InlineList = GetPhoneText(uiElementObj, entryNode.Name, textFontRunResource, countryCodeForPhone, forProduct);
                             }
                         }
                     }
@@ -238,7 +238,7 @@ namespace SydaRo.Utils
         {
             // InlineCollection has no public constructor, so the collection of a throwaway
             // TextBlock is used.
-            Documents.InlineCollection floutCol = new TextBlock().Inlines;
+            Documents.InlineCollection inlineCollection = new TextBlock().Inlines;
 
             // get Phonetext xml value, check if it doesn't exist with {checkForCountryCode} then call GetText again and assign its value
             String xmlVal = GetLocalizedEntry(phoneTextKey);
@@ -247,7 +247,7 @@ namespace SydaRo.Utils
                 xmlVal = GetLocalizedEntry(phoneTextKey + countryCodeForPhone);
             }
 
-            Window wind = AppInstance.StatusWindow;
+            Window statusWindow = AppInstance.StatusWindow;
             // Splitting on '%' puts each placeholder key on its own item. Example: "Call
             // %txtPhone% now" gives "Call ", "txtPhone", " now". An empty value gives one empty
             // run.
@@ -261,7 +261,7 @@ namespace SydaRo.Utils
 
             foreach(string runtxt in inText)
             {
-                Run run = new Documents.Run(runtxt) { Style = (Style)wind.TryFindResource(fontResource) };
+                Run run = new Documents.Run(runtxt) { Style = (Style)statusWindow.TryFindResource(fontResource) };
                 // Any segment starting with "txt" is treated as a key, including literal text that
                 // happens to begin that way.
                 if(runtxt.StartsWith("txt"))
@@ -333,9 +333,9 @@ namespace SydaRo.Utils
                             break;
                     }
                 }
-                floutCol.Add(run);
+                inlineCollection.Add(run);
             }
-            return floutCol;
+            return inlineCollection;
         }
 
         public static void UpdateCountryNameInUI(Window currentWindow)
