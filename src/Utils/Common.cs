@@ -1330,7 +1330,7 @@ namespace SydaRo.Utils {
                     }
                     // Skips the "</>" suffix so the next search begins right after the closing
                     // tag.
-                    start += 3; // suffix length
+                    start += suffix.Length;
                 }
                 return inlines;
             }

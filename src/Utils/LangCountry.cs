@@ -77,9 +77,9 @@ namespace SydaRo.Utils
             // The buffer holds 64 characters, and the same size is passed as cchData so the call
             // cannot write past it.
             StringBuilder str = new StringBuilder(64);
-            // Type 6 equals GEO_RFC1766 and yields a tag such as "en-us". Its country part is read
-            // by GetRegion, which assumes a two-letter language prefix.
-            GetGeoInfo(GetUserGeoID(GEOCLASS_NATION), 6, str, 64, System.Globalization.CultureInfo.CurrentUICulture.LCID);
+            // GEO_RFC1766 yields a tag such as "en-us". Its country part is read by GetRegion,
+            // which assumes a two-letter language prefix.
+            GetGeoInfo(GetUserGeoID(GEOCLASS_NATION), GEO_RFC1766, str, 64, System.Globalization.CultureInfo.CurrentUICulture.LCID);
             string langCountry = str.ToString().Trim().ToLowerInvariant();
             str = null;
             return langCountry;
