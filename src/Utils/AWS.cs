@@ -204,15 +204,11 @@ namespace SydaRo.Utils
                 request.Headers.Add("Authorization", authorization);
                 request.Headers.Add("x-amz-content-sha256", requestPayload);
 
-                // Replaced two lines below by the UTF-8 byte count, which is the correct length
-                // when the text has non-ASCII characters.
-                request.ContentLength = (long)requestData.Length;
-
-                byte[] responseData = System.Text.Encoding.UTF8.GetBytes(requestData);
-                request.ContentLength = responseData.Length;
+                byte[] requestBytes = System.Text.Encoding.UTF8.GetBytes(requestData);
+                request.ContentLength = requestBytes.Length;
                 using (var writerSrm = request.GetRequestStream())
                 {
-                    writerSrm.Write(responseData, 0, responseData.Length);
+                    writerSrm.Write(requestBytes, 0, requestBytes.Length);
                 }
 
                 response = request.GetResponse() as HttpWebResponse;
@@ -294,7 +290,7 @@ namespace SydaRo.Utils
                 var currentTime = DateTime.UtcNow;
                 // The signing key is derived from "AWS4" plus this empty string, so no secret goes
                 // into the signature.
-                var contentLength = "";
+                var secretKey = "";
                 var dateStamp = currentTime.ToString("yyyyMMdd");
                 var xAmzDate = currentTime.ToString("yyyyMMddTHHmmss") + "Z";
                 var credentialScope = string.Format("{0}/{1}/{2}/aws4_request", dateStamp, RegionName, ServiceName);
@@ -323,7 +319,7 @@ namespace SydaRo.Utils
 
                 var stringToSign = "AWS4-HMAC-SHA256\n" + xAmzDate + "\n" + credentialScope + "\n" + hashedCanonicalRequest;
 
-                var signingKey = GetSignatureKey(contentLength, dateStamp, AWS.RegionName, AWS.ServiceName);
+                var signingKey = GetSignatureKey(secretKey, dateStamp, AWS.RegionName, AWS.ServiceName);
 
                 var signature = AWS.HexEncode(AWS.HmacSha256(stringToSign, signingKey));
 
@@ -476,15 +472,14 @@ namespace SydaRo.Utils
             if (commonLoaded != null)       //avoid load multiple times
                 return commonLoaded;
 
-            string strPFs = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
-            string LocFile = Common.ProgramFilesPath + "\\IXVEVO\\IXVEVO Support Framework\\Resources\\IXVEVO.SupportFramework.Common.dll";
+            string commonAssemblyPath = Common.ProgramFilesPath + "\\IXVEVO\\IXVEVO Support Framework\\Resources\\IXVEVO.SupportFramework.Common.dll";
 
             try
             {
                 //signature verify
-                if (WinTrust.VerifyHPSignature(LocFile))
+                if (WinTrust.VerifyHPSignature(commonAssemblyPath))
                 {
-                    commonLoaded = System.Reflection.Assembly.LoadFrom(LocFile);
+                    commonLoaded = System.Reflection.Assembly.LoadFrom(commonAssemblyPath);
                 }
             }
             catch (Exception excep)
