@@ -1300,21 +1300,21 @@ namespace SydaRo
                     OptInDialog.ShowDialog();
 
                     // "Don't send" wins over "always use". The permanent opt-in is stored only
-                    // when the user confirmed through the dialog, which userCosing indicates.
+                    // when the user confirmed through the dialog, which userClosing indicates.
                     if (OptInDialog.optDontSendData.IsChecked.Value)
                     {
                         SetFutureCampaignTask(CurrentProduct, "User opted out");
                         exitMethod = "postpone";
                     }
                     else
-                        if (OptInDialog.chkAlwaysUse.IsChecked.Value && OptInDialog.userCosing)
+                        if (OptInDialog.chkAlwaysUse.IsChecked.Value && OptInDialog.userClosing)
                     {
                         Common.OptedIn = true;
                     }
 
                     // When the dialog was closed without confirming, this reason is registered
                     // last, so it replaces any "User opted out" reason set just above.
-                    if (!OptInDialog.userCosing)
+                    if (!OptInDialog.userClosing)
                     {
                         SetFutureCampaignTask(CurrentProduct, "User closed optIn window");
                         exitMethod = "postpone";
@@ -1699,12 +1699,12 @@ namespace SydaRo
                                     uiType = (int)CurrentProduct.Warranty.CurrentPostWarrantyStatus + 7;
                                 }
 
-                                int d0 = (int)CurrentProduct.Warranty.CurrentUIType;
-                                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("d0: " + d0);
+                                int statusTypeCode = (int)CurrentProduct.Warranty.CurrentUIType;
+                                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("statusTypeCode: " + statusTypeCode);
 
                                 if (MetricsObj != null)
                                 {
-                                    MetricsObj.AddDiagnosticInfo(CurrentProduct.ProductBaseMetricsIndex, d0);
+                                    MetricsObj.AddDiagnosticInfo(CurrentProduct.ProductBaseMetricsIndex, statusTypeCode);
 
                                     if (CurrentProduct.Warranty.CurrentUIType > StatusType.ReminderDialog01
                                         && CurrentProduct.Warranty.IsNotEWStatus)
@@ -1992,21 +1992,21 @@ namespace SydaRo
             }
 
             // set a 1st reminder based on BOD + N feature
-            DateTime firstTriggerdateAfterBOD = productToSchedule.Warranty.WarrantyStartDate.AddDays(daysFromBOD);
+            DateTime firstTriggerDateAfterBOD = productToSchedule.Warranty.WarrantyStartDate.AddDays(daysFromBOD);
             if (DebugLog.IsDebug)
             {
-                DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerdateAfterBOD after adding " + daysFromBOD.ToString() + " to BOD of " + productToSchedule.Warranty.WarrantyStartDate.ToString() + " is " + firstTriggerdateAfterBOD.ToString());
+                DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerDateAfterBOD after adding " + daysFromBOD.ToString() + " to BOD of " + productToSchedule.Warranty.WarrantyStartDate.ToString() + " is " + firstTriggerDateAfterBOD.ToString());
             }
 
-            firstTriggerdateAfterBOD = firstTriggerdateAfterBOD.Add(DateTime.Now.TimeOfDay);
+            firstTriggerDateAfterBOD = firstTriggerDateAfterBOD.Add(DateTime.Now.TimeOfDay);
             if (DebugLog.IsDebug)
             {
-                DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerdateAfterBOD after adding time fraction of " + DateTime.Now.TimeOfDay.ToString() + " is " + firstTriggerdateAfterBOD.ToString());
+                DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerDateAfterBOD after adding time fraction of " + DateTime.Now.TimeOfDay.ToString() + " is " + firstTriggerDateAfterBOD.ToString());
             }
 
             if (productToSchedule.IsAttachedProduct)
             {
-                firstTriggerdateAfterBOD = GetNextLegitimateDateTimeForProduct(productToSchedule, firstTriggerdateAfterBOD);
+                firstTriggerDateAfterBOD = GetNextLegitimateDateTimeForProduct(productToSchedule, firstTriggerDateAfterBOD);
             }
 
             if (DebugLog.IsDebug)
@@ -2014,7 +2014,7 @@ namespace SydaRo
                 DebugLog.LogDebugMessage("Setting up reminder task " +
                     productToSchedule.Warranty.DaysAfterBODFor1stReminder.ToString() +
                     " days from WSD to trigger on " +
-                    firstTriggerdateAfterBOD);
+                    firstTriggerDateAfterBOD);
             }
 
             if (taskName == string.Empty)
@@ -2025,7 +2025,7 @@ namespace SydaRo
             if (TaskCreator.RegisterTask(Common.WarrantyTaskName(productToSchedule),
                                          Common.AppProductName + ": " + taskName,
                                          Common.WarrantyTaskSwitch(productToSchedule),
-                                         new TimeSpan(), firstTriggerdateAfterBOD))
+                                         new TimeSpan(), firstTriggerDateAfterBOD))
             {
                 productToSchedule.CurrentScheduledTask = taskName;
             }
@@ -2722,20 +2722,20 @@ namespace SydaRo
 
             // The throttle period is cut to a tenth and rounded to even, with at least one day.
             // For example, 25 gives 2 days, 35 gives 4 and 4 gives 1.
-            int daysToPostPone = (int)Math.Round((decimal)CurrentProduct.ThrottlePeriod / 10);
-            if (daysToPostPone == 0)
+            int daysToPostpone = (int)Math.Round((decimal)CurrentProduct.ThrottlePeriod / 10);
+            if (daysToPostpone == 0)
             {
-                daysToPostPone = 1;
+                daysToPostpone = 1;
             }
 
             if (DebugLog.IsDebug)
             {
-                DebugLog.LogDebugMessage("Throttle enabled. Postponing by " + daysToPostPone.ToString() + " day(s)");
+                DebugLog.LogDebugMessage("Throttle enabled. Postponing by " + daysToPostpone.ToString() + " day(s)");
             }
 
             if (TaskCreator.RegisterTask(Common.WarrantyTaskName(CurrentProduct),
                                             Common.AppProductName + ": Popup throttled task",
-                                            Common.WarrantyTaskSwitch(CurrentProduct), new TimeSpan(daysToPostPone, 0, 0, 0)))
+                                            Common.WarrantyTaskSwitch(CurrentProduct), new TimeSpan(daysToPostpone, 0, 0, 0)))
             {
                 CurrentProduct.CurrentScheduledTask = "PopupThrottledTask";
             }
@@ -3202,10 +3202,10 @@ namespace SydaRo
                                 ResetTermination(CurrentProduct);
                             }
 
-                            bool temp = false;
+                            bool showStatusNow = false;
                             CurrentProduct.ClearCLMCache();
                             CurrentProduct.UpdateDiscountIfNeeded();
-                            string reasonForTermination = ExpireOnTimingLogic(true, ref temp);
+                            string reasonForTermination = ExpireOnTimingLogic(true, ref showStatusNow);
 
                             if (reasonForTermination != string.Empty && reasonForTermination != "postpone")
                             {
@@ -3424,21 +3424,21 @@ namespace SydaRo
 
         public string GetVideoURL()
         {
-            String retString = "https://support-redirect.example/Common/npcRedirectorPage.asp";
+            String redirectorURL = "https://support-redirect.example/Common/npcRedirectorPage.asp";
 
             string contextInfo = CurrentProduct.Warranty.GetVideoContext();
 
-            return retString + "?PNumber="+ EncodeURL(CurrentProduct.ProductNumber) + "&PName="+ CurrentProduct.ProductName + "&Country=" + SystemInfo.CountryCode + "&Lang=" + SystemInfo.LanguageCode +
+            return redirectorURL + "?PNumber="+ EncodeURL(CurrentProduct.ProductNumber) + "&PName="+ CurrentProduct.ProductName + "&Country=" + SystemInfo.CountryCode + "&Lang=" + SystemInfo.LanguageCode +
                 "&Source=" + MyHP.Source + "&PL=" + CurrentProduct.ProductLineCode + contextInfo + "&SerialNumber=" + EncodeURL(CurrentProduct.SerialNumber);
         }
 
         public string GetDataRightsURL()
         {
-            String retString = "https://support-redirect.example/Common/npcRedirectorPage.asp";
+            String redirectorURL = "https://support-redirect.example/Common/npcRedirectorPage.asp";
 
             string contextInfo = "&Context=DataRights";
 
-            return retString + "?PNumber=" + EncodeURL(CurrentProduct.ProductNumber) + "&PName=" + CurrentProduct.ProductName + "&Country=" + SystemInfo.CountryCode
+            return redirectorURL + "?PNumber=" + EncodeURL(CurrentProduct.ProductNumber) + "&PName=" + CurrentProduct.ProductName + "&Country=" + SystemInfo.CountryCode
                 + "&Source=" + MyHP.Source + "&Lang=" + SystemInfo.LanguageCode + "&PL=" + CurrentProduct.ProductLineCode + contextInfo;
         }
 
@@ -3463,11 +3463,11 @@ namespace SydaRo
             string redirectURL = string.Empty;
             string baseURL = (nextURL == string.Empty) ? (ProductQuery.HSCServerURL + "CarepackRedirector.aspx?") : Common.RedirectorURL;
 
-            string ewExtendedWarranty = "&wed=" + (forProduct.Warranty.WarrantyEndDate == DateTime.MinValue ? "" : forProduct.Warranty.WarrantyEndDate.ToString(@"yyyyMMdd"));
+            string warrantyEndDateQuery = "&wed=" + (forProduct.Warranty.WarrantyEndDate == DateTime.MinValue ? "" : forProduct.Warranty.WarrantyEndDate.ToString(@"yyyyMMdd"));
 
             if (forProduct.Warranty.ContractEndDate != DateTime.MinValue)
             {
-                ewExtendedWarranty += "&ced=" + forProduct.Warranty.ContractEndDate.ToString(@"yyyyMMdd");
+                warrantyEndDateQuery += "&ced=" + forProduct.Warranty.ContractEndDate.ToString(@"yyyyMMdd");
             }
 
             // Printers on a machine that is not IsHPMachine are sent with the group "NHP". Serial
@@ -3478,7 +3478,7 @@ namespace SydaRo
                             "&ProductNumber=" + EncodeURL(forProduct.ProductNumber) +
                             (forProduct.Warranty.IsProductInIwPw() ?
                             "&SerialNumber=" + EncodeURL(forProduct.SerialNumberForWarranty) +
-                            "&wsd=" + forProduct.Warranty.WarrantyStartDate.ToString(@"yyyyMMdd") + ewExtendedWarranty
+                            "&wsd=" + forProduct.Warranty.WarrantyStartDate.ToString(@"yyyyMMdd") + warrantyEndDateQuery
                             : string.Empty) +
                             "&Country=" + SystemInfo.CountryCode + "&Lang=" + SystemInfo.LanguageCode +
                             "&ContextInfo=" + contextInfo +
@@ -3678,8 +3678,8 @@ namespace SydaRo
         {
             try
             {
-                string retString = "https://support-redirect.example/Common/npcRedirectorPage.asp";
-                string request = retString + "?PNumber=" + EncodeURL(CurrentProduct.ProductNumber) +
+                string redirectorURL = "https://support-redirect.example/Common/npcRedirectorPage.asp";
+                string request = redirectorURL + "?PNumber=" + EncodeURL(CurrentProduct.ProductNumber) +
                                 "&PName=" +
                                 "&Country=" + SystemInfo.CountryCode + "&Lang=" + SystemInfo.LanguageCode +
                                 "&Source=" + MyHP.Source +

@@ -18,11 +18,11 @@ namespace SydaRo.Views
         /// True only when the user confirmed with the OK button. Any other close (Alt+F4, the
         /// system menu) leaves it false, which App treats as "User closed optIn window".
         /// </summary>
-        public bool userCosing;
+        public bool userClosing;
 
         /// <summary>
         /// App reads the choices after ShowDialog returns: optDontSendData, chkAlwaysUse and
-        /// userCosing.
+        /// userClosing.
         /// </summary>
         public Optin()
         {
@@ -31,7 +31,7 @@ namespace SydaRo.Views
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            userCosing = true;
+            userClosing = true;
             Close();
         }
 

@@ -101,7 +101,7 @@ namespace SydaRo.Resources.UserControls
             double productNumberW = thisInstance.stpProductNumber.ActualWidth +
                 thisInstance.stpProductNumber.Margin.Left + thisInstance.stpProductNumber.Margin.Right;
 
-            double serialNarrowW = thisInstance.stpSerialNumber.ActualWidth +
+            double serialNumberW = thisInstance.stpSerialNumber.ActualWidth +
                 thisInstance.stpSerialNumber.Margin.Left + thisInstance.stpSerialNumber.Margin.Right;
 
             // The image and country widths are summed with the details margins, while the number
@@ -111,8 +111,8 @@ namespace SydaRo.Resources.UserControls
             if (productNumberW > minW)
                 minW = productNumberW;
 
-            if (serialNarrowW > minW)
-                minW = serialNarrowW;
+            if (serialNumberW > minW)
+                minW = serialNumberW;
 
             // Until layout has produced real widths the sum stays at or below 20, and the limits
             // are left alone so the control is not pinned to a near-zero width.
