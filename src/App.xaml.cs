@@ -1113,8 +1113,7 @@ namespace SydaRo
                     return preferredEarliestDate;
                 }
 
-                DateTime nextReqDate = new DateTime();
-                nextReqDate = preferredEarliestDate;
+                DateTime nextReqDate = preferredEarliestDate;
                 // Each date that comes closer than the buffer, on either side, pushes the candidate
                 // to that date plus the buffer. Dates further out leave it unchanged.
                 foreach (DictionaryEntry currentEntry in sortedListOfDates)
@@ -2341,13 +2340,13 @@ namespace SydaRo
                         string currentStr = StatusWindow.cboChoices[i].ToString();
                         if (currentStr.StartsWith("RemindMe"))
                         {
-                            userChoice = (WarrantyInfo.UserOptions)(StatusWindow.cboChoices[i]);
+                            userChoice = StatusWindow.cboChoices[i];
                             break;
                         }
                         else
                         if (String.Compare(currentStr, "NoThanksDontRemindMe", true) == 0)
                         {
-                            userChoice = (WarrantyInfo.UserOptions)(StatusWindow.cboChoices[i]);
+                            userChoice = StatusWindow.cboChoices[i];
                             break;
                         }
                     }
@@ -2407,13 +2406,13 @@ namespace SydaRo
                         string currentStr = StatusWindow.cboChoices[i].ToString();
                         if (currentStr.StartsWith("Remind"))
                         {
-                            userChoice = (WarrantyInfo.UserOptions)(StatusWindow.cboChoices[i]);
+                            userChoice = StatusWindow.cboChoices[i];
                             break;
                         }
                         else
                         if (String.Compare(currentStr, "NoThanksDontRemindMe", true) == 0)
                         {
-                            userChoice = (WarrantyInfo.UserOptions)(StatusWindow.cboChoices[i]);
+                            userChoice = StatusWindow.cboChoices[i];
                             break;
                         }
                     }
@@ -3520,7 +3519,6 @@ namespace SydaRo
 
             campaignNum = (int)forProduct.Warranty.CurrentUIType;
 
-            int sourceNum = -1;
             int subReasonLoop = -1;
             switch (forProduct.Warranty.CurrentUIType)
             {
