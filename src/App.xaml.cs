@@ -220,7 +220,7 @@ namespace SydaRo
                         Common.SetRegKeyPaths(true, "", false);
                         // This run is itself the device scan, so the postponed backup scan queued
                         // by SetupRDCSessionTask is dropped to avoid a second run.
-                        TaskCreator.RemoveTask("WarrantyChecker_DeviceScan_backup");
+                        TaskCreator.RemoveTask(Common.DeviceScanBackupTaskName);
 
                         // The weekly scan stops when offers are globally off or the weekly scan is
                         // not allowed. The HPSA-triggered scan stops only on KillGetDevices.
@@ -431,8 +431,8 @@ namespace SydaRo
 
                 TerminateWarrantyForProduct("Opt out of service offers", CurrentProduct);
 
-                TaskCreator.RemoveTask("WarrantyChecker_DeviceScan_backup");
-                TaskCreator.RemoveTask("WarrantyChecker_DeviceScan");
+                TaskCreator.RemoveTask(Common.DeviceScanBackupTaskName);
+                TaskCreator.RemoveTask(Common.DeviceScanTaskName);
                 Common.IsWeeklyScanEnabled = false;
                 return true;
             }
@@ -1562,8 +1562,8 @@ namespace SydaRo
                 exitMethod = ExpireOnTimingLogic(followingOptin, ref showStatusNow);
             }
 
-            // lastPopup is 1 for in-warranty and extended, 2 for post-warranty, 3 for second care
-            // pack and 4 for out of warranty. Any other state gives 0.
+            // lastPopup is the campaign of the current state, as UpdateStatusWindow stores it in
+            // LastCampaign. Any other state gives 0.
             int lastPopup = 0;
             switch (CurrentProduct.Warranty.CurrentUIType)
             {
@@ -1571,19 +1571,19 @@ namespace SydaRo
                 case StatusType.InWarrantyStatusOnly:
                 case StatusType.EWWarranty:
                 case StatusType.EWWarrantyStatusOnly:
-                    lastPopup = 1;
+                    lastPopup = (int)CampaignType.BASE;
                     break;
                 case StatusType.PostWarranty:
                 case StatusType.PostWarrantyStatusOnly:
-                    lastPopup = 2;
+                    lastPopup = (int)CampaignType.AFTERBASE;
                     break;
                 case StatusType.SecondCP:
                 case StatusType.SecondCPStatusOnly:
-                    lastPopup = 3;
+                    lastPopup = (int)CampaignType.AFTERCARE;
                     break;
                 case StatusType.OutOfWarranty:
                 case StatusType.OOWStatusOnly:
-                    lastPopup = 4;
+                    lastPopup = (int)CampaignType.AFTERWARR;
                     break;
             }
 
@@ -1953,9 +1953,9 @@ namespace SydaRo
                 {
                     DebugLog.LogDebugMessage("Scheduling weekly scan");
                 }
-                if (TaskCreator.RegisterTask("WarrantyChecker_DeviceScan",
+                if (TaskCreator.RegisterTask(Common.DeviceScanTaskName,
                                                     Common.AppProductName + ": Weekly device scan",
-                                                    "/DeviceScanR6",
+                                                    Common.DeviceScanSwitch,
                                                     new TimeSpan(7, 0, 0, 0), DateTime.MinValue, true))
                 {
                     Common.CurrentDeviceScanTask = "WeeklyDeviceScan";
@@ -2578,9 +2578,9 @@ namespace SydaRo
 
             // The device scan is retried in one hour. The RDC metric is marked as posted only once
             // metrics report CIPSet, so it is re-sent on later runs until then.
-            if (TaskCreator.RegisterTask("WarrantyChecker_DeviceScan_backup",
+            if (TaskCreator.RegisterTask(Common.DeviceScanBackupTaskName,
                                             Common.AppProductName + ": RDC session postpone",
-                                            "/DeviceScanR6", new TimeSpan(1, 0, 0), default(DateTime), true))
+                                            Common.DeviceScanSwitch, new TimeSpan(1, 0, 0), default(DateTime), true))
             {
                 Common.CurrentDeviceScanTask = "RDCPostponeTask";
 
